@@ -1,0 +1,29 @@
+using System;
+using model;
+using web.App_Code;
+using System.IO.Compression;
+using System.Drawing.Imaging;
+using System.Data.SqlClient;
+using System.Drawing.Drawing2D;
+
+public partial class Comment : System.Web.UI.Page
+{
+    my_conn my_c = new my_conn();
+    /// <summary>
+    /// 页面事件代码
+    /// </summary>
+    /// <param name="sender"></param>
+    /// <param name="e"></param>
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        if (!this.Page.IsPostBack)
+        {
+            string imgUrl = Request.QueryString["fileurl"].ToString();
+            string extname = imgUrl.Substring(imgUrl.LastIndexOf("."));
+            string imgTO = imgUrl.Replace(extname, ".jpg");
+            operateMethod.catchImg(Server.MapPath(imgUrl), Server.MapPath(imgTO));
+            Response.Write(imgTO); 
+        }
+    }    
+   
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+
+public partial class inc_office_Office : System.Web.UI.Page
+{
+    public inc_office_Office()
+    {
+        // Web Forms builds a new page per request, so my_b is assigned before Page_Load runs.
+        my_b = new my_basic();
+    }
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+
+    }
+}
