@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 
-public partial class video_Load : System.Web.UI.Page {
+public partial class load : System.Web.UI.Page {
     my_basic my_b = new my_basic();
     my_conn my_c = new my_conn();
     my_html my_h = new my_html();

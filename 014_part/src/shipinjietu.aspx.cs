@@ -10,7 +10,7 @@ using Qiniu.Conf;
 using Qiniu.Util;
 
 
-public partial class qiniushangchuan : System.Web.UI.Page
+public partial class shipinjietu : System.Web.UI.Page
 {
     my_basic my_b = new my_basic();
     my_conn my_c = new my_conn();
@@ -89,7 +89,7 @@ public partial class qiniushangchuan : System.Web.UI.Page
                  jietu(name, savename);
                  // Rebuilds the address around the new name, e.g. ".../a/clip.mp4" becomes
                  // ".../a/clip.jpg".
-                 path = path.Replace(name,"") + savename;
+                 path = path.Substring(0, path.LastIndexOf("/") + 1) + savename;
                Response.Write(path);
             }
             else

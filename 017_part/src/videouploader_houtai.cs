@@ -9,7 +9,6 @@ using System.Drawing.Printing;
 using LitJson;
 using System.Web.Profile;
 using Qiniu.Util;
-using Qiniu.RPC;
 
 public partial class videouploader_houtai :System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
 {

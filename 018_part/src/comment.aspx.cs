@@ -1,5 +1,4 @@
 using System;
-using model;
 using web.App_Code;
 using System.IO.Compression;
 using System.Drawing.Imaging;

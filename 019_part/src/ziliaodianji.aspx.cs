@@ -10,7 +10,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 
-public class kechengdianji : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState {
+public class ziliaodianji : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState {
     
     private my_basic my_b = new my_basic();
     

@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 
-public partial class xuexishichang : System.Web.UI.Page
+public partial class erjishouru : System.Web.UI.Page
 {
     my_basic my_b = new my_basic();
     my_conn my_c = new my_conn();
@@ -57,13 +57,13 @@ public partial class xuexishichang : System.Web.UI.Page
                 {
                     legend = " '" + shi_jian_bian_liang.Month + "月'";
                     nian_yue_shuju = jine;
-                    html = html + "{'name':'" + shi_jian_bian_liang.Month + "月','time':" + dt.Rows.Count + "},";
+                    html = html + "{'name':'" + shi_jian_bian_liang.Month + "月','time':" + jine + "},";
                 }
                 else
                 {
                     legend = legend + ", '" + shi_jian_bian_liang.Month + "月'";
                     nian_yue_shuju= nian_yue_shuju + "," + jine;
-                    html = html + "{'name':'" + shi_jian_bian_liang.Month + "月','time':" + dt.Rows.Count + "},";
+                    html = html + "{'name':'" + shi_jian_bian_liang.Month + "月','time':" + jine + "},";
                 }
 
             }

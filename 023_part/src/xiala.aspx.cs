@@ -8,6 +8,9 @@ using System.Web.UI.WebControls.WebParts;
 
 public partial class Default2 : System.Web.UI.Page
 {
+    my_basic my_b;
+    my_conn my_c;
+
     /// <summary>
     /// Each request gets a fresh page, so both helpers are created anew per request.
     /// </summary>

@@ -7,7 +7,7 @@ using System.Text;
 using System.Web;
 using System.Web.UI;
 
-public partial class Default2 : System.Web.UI.Page
+public partial class erweima : System.Web.UI.Page
 {
     private my_basic my_b = new my_basic();
     private my_conn my_c = new my_conn();

@@ -8,7 +8,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Data.OleDb;
 
-public partial class kechengdianji : System.Web.UI.Page
+public partial class kechengshouru : System.Web.UI.Page
 {
     my_basic my_b = new my_basic();
     my_conn my_c = new my_conn();

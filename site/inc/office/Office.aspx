@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="inc_office_Office" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="notify_url" %>
