@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="admin_product_table_add" %>
+<%@ Page Language="C#" Inherits="admin_product_table_add" ValidateRequest="false" %>
 <%@ Register Src="yanz.ascx" TagName="yanz" TagPrefix="uc1" %>
 <html>
 <head id="Head1" runat="server"><title>信息管理</title></head>
