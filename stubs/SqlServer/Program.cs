@@ -306,7 +306,7 @@ class Session
 
     static DateTime? ParseDate(string text)
     {
-        foreach (CultureInfo culture in new[] { CultureInfo.InvariantCulture, CultureInfo.GetCultureInfo("zh-CN"), CultureInfo.CurrentCulture })
+        foreach (CultureInfo culture in new[] { CultureInfo.CurrentCulture, CultureInfo.InvariantCulture, CultureInfo.GetCultureInfo("zh-CN") })
         {
             if (DateTime.TryParse(text, culture, DateTimeStyles.None, out DateTime d)) return d;
         }
