@@ -16,7 +16,7 @@ using System.Web.UI.WebControls;
 public class my_basic
 {
     static int xuhao = 0;
-    static readonly Regex img_reg = new Regex("<img[^>]*?src\\s*=\\s*[\"']?([^\"'\\s>]+)", RegexOptions.IgnoreCase);
+    static readonly Regex img_reg = new Regex("<img[^>]*?src\\s*=\\s*[\"']*([^\"'\\s>]+)", RegexOptions.IgnoreCase);
 
     HttpContext hc { get { return HttpContext.Current; } }
 

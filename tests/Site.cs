@@ -118,6 +118,14 @@ public class Site : IDisposable
             ["RadioButtonList2"] = "企业网站", ["ImageButton1.x"] = "3", ["ImageButton1.y"] = "3",
         }, null, upload);
 
+    // A picture or video made with ffmpeg at a site path.
+    public void Ffmpeg(string input, string sitePath)
+    {
+        string file = Path.Combine(Dir, sitePath.TrimStart('/'));
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        Process.Start("ffmpeg", "-nostdin -loglevel error -y -f lavfi -i " + input + " -pix_fmt yuv420p \"" + file + "\"").WaitForExit();
+    }
+
     public void Dispose()
     {
         process.Kill(true);
