@@ -1,0 +1,103 @@
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// Video storage, transcoding, frames, upload token and captcha (issue 7).
+[Collection("site")]
+public class VideoTests
+{
+    readonly InstalledSite site;
+    public VideoTests(InstalledSite site) => this.site = site;
+
+    string Bucket(string key) => Path.Combine(site.Temp, "qiniu", "video", key);
+
+    static string Base64Url(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s)).Replace('+', '-').Replace('/', '_');
+
+    string Section(string course, string address, string chuli = null)
+    {
+        site.Exec("insert into sl_jie (laiyuanbianhao,shipindizhi,chuli) values(@p0,@p1,@p2)", course, address, (object)chuli ?? DBNull.Value);
+        return site.Scalar("select max(id) from sl_jie");
+    }
+
+    [Fact]
+    public void LocalSectionVideosMoveToStorage()
+    {
+        site.Exec("insert into sl_kecheng (biaoti,kechengjie) values('存储课','cc1')");
+        site.Ffmpeg("testsrc=size=64x48:rate=5 -t 1", "/upfile/cc/ok.mp4");
+        site.Ffmpeg("testsrc=size=64x48:rate=5 -t 1", "/upfile/ccfail/fail.mp4");
+        site.Ffmpeg("testsrc=size=64x48:rate=5 -t 1", "/upfile/cc/orphan.mp4");
+        string ok = Section("cc1", "/upfile/cc/ok.mp4"), fail = Section("cc1", "/upfile/ccfail/fail.mp4"), orphan = Section("gone1", "/upfile/cc/orphan.mp4");
+        site.Exec("insert into sl_zhang (laiyuanbianhao) values('gone1')");
+        Directory.CreateDirectory(Bucket("upfile"));
+        File.WriteAllText(Bucket("upfile/ccfail"), "a file where the upload needs a folder");
+        string body = site.Get("/chuligeshi.aspx").Body;
+        Assert.Contains("ID:" + ok + "成功<br>", body);
+        Assert.Contains("ID:" + fail + "失败<br>", body);
+        Assert.EndsWith("所有完成", body);
+        Assert.Equal("http://media.example//upfile/cc/ok.mp4", site.Scalar("select shipindizhi from sl_jie where id=@p0", ok));
+        Assert.True(File.Exists(Bucket("upfile/cc/ok.mp4")));
+        Assert.False(File.Exists(Path.Combine(site.Dir, "upfile/cc/ok.mp4")));
+        Assert.Equal("/upfile/ccfail/fail.mp4", site.Scalar("select shipindizhi from sl_jie where id=@p0", fail));
+        Assert.Equal("", site.Scalar("select id from sl_jie where id=@p0", orphan) + site.Scalar("select id from sl_zhang where laiyuanbianhao='gone1'"));
+    }
+
+    [Fact]
+    public void UnprocessedSectionsAreQueuedForTranscoding()
+    {
+        string video = Section("zm", "http://media.example/zm/lesson.flv", ""), noExt = Section("zm", "http://media.example/zm/noext", "否");
+        string local = Section("zm", "/upfile/zm/local.flv"), done = Section("zm", "http://media.example/zm/done.flv", "是");
+        Assert.Equal("所有完成", site.Get("/qiniushangchuan.aspx").Body);
+        Assert.Equal("http://media.example/zm/lesson.mp4,lesson.jpg,是", site.Scalar("select shipindizhi,suoluetu,chuli from sl_jie where id=@p0", video));
+        Assert.Equal("http://media.example/zm/noext,,是|/upfile/zm/local.flv,,是|http://media.example/zm/done.flv,,是",
+            site.Scalar("select shipindizhi,suoluetu,chuli from sl_jie where id in (@p0,@p1,@p2) order by id", noExt, local, done));
+        string log = File.ReadAllText(Bucket("pfop.log"));
+        Assert.Matches("\tlesson.flv\tavthumb/mp4/[^\t]*\\|saveas/" + Regex.Escape(Base64Url("video:lesson.mp4")) + "\tvideopipeline\t", log);
+        Assert.DoesNotContain("done.flv", log);
+    }
+
+    [Fact]
+    public void FrameRequestAnswersTheJpgAddress()
+    {
+        Assert.Equal("http://media.example/a/clip.jpg", site.Get("/shipinjietu.aspx?fileurl=http://media.example/a/Clip.MP4").Body);
+        Assert.Matches("\tclip.mp4\tvframe/jpg/[^\t]*\\|saveas/" + Regex.Escape(Base64Url("video:clip.jpg")) + "\tmediaqueue\t", File.ReadAllText(Bucket("pfop.log")));
+        Assert.Equal("err", site.Get("/shipinjietu.aspx?fileurl=http://media.example/a/noext").Body);
+    }
+
+    [Fact]
+    public void UploaderPageCarriesAFreshTokenForTheVideoBucket()
+    {
+        string html = site.Get("/videouploader_houtai.aspx?editname=shipin1").Body;
+        Assert.Contains("id=\"editname\" value=\"shipin1\"", html);
+        string[] token = Regex.Match(html, "id=\"uploadToken\" value=\"([^\"]*)\"").Groups[1].Value.Split(':');
+        Assert.Equal("YOUR_ACCESS_KEY", token[0]);
+        Assert.Equal(Convert.ToBase64String(HMACSHA1.HashData(Encoding.UTF8.GetBytes("YOUR_SECRET_KEY"), Encoding.UTF8.GetBytes(token[2]))).Replace('+', '-').Replace('/', '_'), token[1]);
+        string policy = Encoding.UTF8.GetString(Convert.FromBase64String(token[2].Replace('-', '+').Replace('_', '/')));
+        Assert.StartsWith("{\"scope\":\"video\",\"deadline\":", policy);
+        Assert.InRange(long.Parse(Regex.Match(policy, "\\d+").Value) - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 35990, 36000);
+    }
+
+    [Fact]
+    public void CommentSavesAFrameOfTheSiteVideo()
+    {
+        site.Ffmpeg("testsrc=size=64x48:rate=5 -t 1", "/upfile/pl/v1.mp4");
+        Assert.Equal("/upfile/pl/v1.jpg", site.Get("/comment.aspx?fileurl=/upfile/pl/v1.mp4").Body);
+        byte[] jpg = File.ReadAllBytes(Path.Combine(site.Dir, "upfile/pl/v1.jpg"));
+        Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpg[..2]);
+    }
+
+    [Fact]
+    public void CaptchaIsAGifWithItsCodeInTheCookie()
+    {
+        var codes = new HashSet<string>();
+        for (int i = 0; i < 3; i++)
+        {
+            Site.Answer answer = site.Get("/text.aspx");
+            Assert.StartsWith("GIF8", answer.Body);
+            Assert.Equal((100, 40), (answer.Body[6] | answer.Body[7] << 8, answer.Body[8] | answer.Body[9] << 8));
+            codes.Add(Regex.Match(answer.Cookies, "yzm=(\\d{4});").Groups[1].Value);
+        }
+        Assert.DoesNotContain("", codes);
+        Assert.True(codes.Count > 1);
+    }
+}
