@@ -10,6 +10,8 @@ FCGI_PORT=${FCGI_PORT:-9000}
 SQL_PORT=${SQL_PORT:-1433}
 SITE_DIR=$(realpath "${SITE_DIR:-$root/site}")
 DATA_DIR=$(realpath -m "${DATA_DIR:-$root/data}")
+# Mono takes Encoding.Default (the coupon template is read with it) and the .aspx files' encoding from the locale.
+export LANG=${LANG:-C.UTF-8}
 if [ "${NO_BUILD:-0}" != 1 ]; then
   dotnet build "$root/web.csproj" -nologo -v q
   dotnet build "$root/stubs/SqlServer/SqlServer.csproj" -nologo -v q
