@@ -47,8 +47,17 @@ public class AdminTests
     [Fact]
     public void PostingTheFormAddsTheRecordAndItsStaticPage()
     {
-        string id = Insert("/upfile/ad1.png", out Site.Answer answer);
+        string number = Guid.NewGuid().ToString("N")[..12], remote = "http://127.0.0.1:" + site.HttpPort + "/upfile/ad1.png";
+        Dictionary<string, string> form = Form(number, "/upfile/ad1.png");
+        form["neirong"] += "<img src=\"" + remote + "\"><img src=\"http://127.0.0.1:1/none.png\">";
+        form["tu1"] = "on";
+        Site.Answer answer = site.PostBack(Add, form, Admin);
         Assert.Contains("err.aspx?err=增加信息成功！", answer.Location);
+        string id = site.Scalar("select id from sl_xinwen where bianhao=@p0", number), text = site.Scalar("select neirong from sl_xinwen where id=@p0", id);
+        string copy = Regex.Match(text, "<img src=\"(/upfile/\\d+\\.png)\">").Groups[1].Value;
+        Assert.Equal(System.IO.File.ReadAllBytes(File("/upfile/ad1.png")), System.IO.File.ReadAllBytes(File(copy)));
+        Assert.DoesNotContain(remote, text);
+        Assert.Contains("<img src=\"http://127.0.0.1:1/none.png\">", text);
         string md5 = Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes("secret")));
         string path = "/html/xinwen/" + DateTime.Now.ToString("yyyyMd") + "/";
         Assert.Equal("原创,视频,热门$我是分隔符$推荐,学习,课程,/upfile/ad1_s.png," + md5 + ",1," + path,
