@@ -1,7 +1,8 @@
 // Stand-in for the Qiniu cloud storage SDK (no package is served here). The upload token, Base64URLSafe,
 // Mac and PutPolicy are computed for real; the storage itself is a local folder: UploadManager.uploadFile
-// copies the file into <temp>/qiniu/<bucket>/<key>, and Pfop.Do appends the processing request to
-// <temp>/qiniu/<bucket>/pfop.log and returns its id.
+// copies the file into <temp>/qiniu/<bucket>/<key> and tells its completion handler whether that worked,
+// and Pfop.Do appends the processing request to <temp>/qiniu/<bucket>/pfop.log and returns its id, or
+// throws when the bucket has no object of that key.
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -85,21 +86,47 @@ namespace Qiniu.Conf
 
 namespace Qiniu.Storage
 {
+    // The upload's outcome: status 200 when the file is stored.
+    public class ResponseInfo
+    {
+        public int StatusCode;
+
+        public bool isOk()
+        {
+            return StatusCode == 200;
+        }
+    }
+
+    public delegate void UpCompletionHandler(string key, ResponseInfo respInfo);
+
     public class UploadManager
     {
         // The bucket is the token's scope (before any ":key"); an expired or malformed token is refused.
-        public void uploadFile(string localFile, string saveKey, string token, object uploadOptions, object completionHandler)
+        // A failure is not thrown: the completion handler gets a status other than 200.
+        public void uploadFile(string localFile, string saveKey, string token, object uploadOptions, UpCompletionHandler completionHandler)
         {
-            string policy = Qiniu.Util.Base64URLSafe.Decode(token.Split(':')[2]);
-            long deadline = long.Parse(Regex.Match(policy, "\"deadline\":(\\d+)").Groups[1].Value);
-            if (deadline < DateTimeOffset.UtcNow.ToUnixTimeSeconds())
+            ResponseInfo info = new ResponseInfo { StatusCode = 200 };
+            try
             {
-                throw new InvalidOperationException("expired upload token");
+                string policy = Qiniu.Util.Base64URLSafe.Decode(token.Split(':')[2]);
+                long deadline = long.Parse(Regex.Match(policy, "\"deadline\":(\\d+)").Groups[1].Value);
+                if (deadline < DateTimeOffset.UtcNow.ToUnixTimeSeconds())
+                {
+                    throw new InvalidOperationException("expired upload token");
+                }
+                string bucket = Regex.Match(policy, "\"scope\":\"([^\":]*)").Groups[1].Value;
+                string target = Path.Combine(Path.GetTempPath(), "qiniu", bucket, saveKey.TrimStart('/'));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(localFile, target, true);
             }
-            string bucket = Regex.Match(policy, "\"scope\":\"([^\":]*)").Groups[1].Value;
-            string target = Path.Combine(Path.GetTempPath(), "qiniu", bucket, saveKey.TrimStart('/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(localFile, target, true);
+            catch (Exception)
+            {
+                info.StatusCode = 400;
+            }
+            if (completionHandler != null)
+            {
+                completionHandler(saveKey, info);
+            }
         }
     }
 }
@@ -125,7 +152,10 @@ namespace Qiniu.RS
         {
             string id = Guid.NewGuid().ToString("N");
             string dir = Path.Combine(Path.GetTempPath(), "qiniu", entry.Bucket);
-            Directory.CreateDirectory(dir);
+            if (!File.Exists(Path.Combine(dir, entry.Key)))
+            {
+                throw new InvalidOperationException("no such file: " + entry.Key);
+            }
             File.AppendAllText(Path.Combine(dir, "pfop.log"), id + "\t" + entry.Key + "\t" + string.Join(";", fops) + "\t" + pipeline + "\t" + notifyURL + "\t" + force + "\n");
             return id;
         }

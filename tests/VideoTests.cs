@@ -12,6 +12,13 @@ public class VideoTests
 
     string Bucket(string key) => Path.Combine(site.Temp, "qiniu", "video", key);
 
+    // An object already in the bucket, as a browser upload leaves it.
+    void Stored(string key)
+    {
+        Directory.CreateDirectory(Bucket(""));
+        File.WriteAllText(Bucket(key), "video");
+    }
+
     static string Base64Url(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s)).Replace('+', '-').Replace('/', '_');
 
     string Section(string course, string address, string chuli = null)
@@ -45,22 +52,29 @@ public class VideoTests
     [Fact]
     public void UnprocessedSectionsAreQueuedForTranscoding()
     {
+        Stored("lesson.flv");
+        Stored("Upper.FLV");
         string video = Section("zm", "http://media.example/zm/lesson.flv", ""), noExt = Section("zm", "http://media.example/zm/noext", "否");
         string local = Section("zm", "/upfile/zm/local.flv"), done = Section("zm", "http://media.example/zm/done.flv", "是");
+        string upper = Section("zm", "http://media.example/zm/Upper.FLV"), missing = Section("zm", "http://media.example/zm/missing.flv", "否");
         Assert.Equal("所有完成", site.Get("/qiniushangchuan.aspx").Body);
-        Assert.Equal("http://media.example/zm/lesson.mp4,lesson.jpg,是", site.Scalar("select shipindizhi,suoluetu,chuli from sl_jie where id=@p0", video));
+        Assert.Equal("http://media.example/zm/lesson.mp4,lesson.jpg,是|http://media.example/zm/Upper.mp4,Upper.jpg,是|http://media.example/zm/missing.flv,,否",
+            site.Scalar("select shipindizhi,suoluetu,chuli from sl_jie where id in (@p0,@p1,@p2) order by id", video, upper, missing));
         Assert.Equal("http://media.example/zm/noext,,是|/upfile/zm/local.flv,,是|http://media.example/zm/done.flv,,是",
             site.Scalar("select shipindizhi,suoluetu,chuli from sl_jie where id in (@p0,@p1,@p2) order by id", noExt, local, done));
         string log = File.ReadAllText(Bucket("pfop.log"));
         Assert.Matches("\tlesson.flv\tavthumb/mp4/[^\t]*\\|saveas/" + Regex.Escape(Base64Url("video:lesson.mp4")) + "\tvideopipeline\t", log);
+        Assert.Matches("\tlesson.flv\tvframe/jpg/[^\t]*\\|saveas/" + Regex.Escape(Base64Url("video:lesson.jpg")) + "\tvideopipeline\t", log);
+        Assert.Matches("\tUpper.FLV\tavthumb/mp4/[^\t]*\\|saveas/" + Regex.Escape(Base64Url("video:Upper.mp4")) + "\t", log);
         Assert.DoesNotContain("done.flv", log);
     }
 
     [Fact]
     public void FrameRequestAnswersTheJpgAddress()
     {
-        Assert.Equal("http://media.example/a/clip.jpg", site.Get("/shipinjietu.aspx?fileurl=http://media.example/a/Clip.MP4").Body);
-        Assert.Matches("\tclip.mp4\tvframe/jpg/[^\t]*\\|saveas/" + Regex.Escape(Base64Url("video:clip.jpg")) + "\tmediaqueue\t", File.ReadAllText(Bucket("pfop.log")));
+        Stored("Clip.MP4");
+        Assert.Equal("http://media.example/a/Clip.jpg", site.Get("/shipinjietu.aspx?fileurl=http://media.example/a/Clip.MP4").Body);
+        Assert.Matches("\tClip.MP4\tvframe/jpg/[^\t]*\\|saveas/" + Regex.Escape(Base64Url("video:Clip.jpg")) + "\tmediaqueue\t", File.ReadAllText(Bucket("pfop.log")));
         Assert.Equal("err", site.Get("/shipinjietu.aspx?fileurl=http://media.example/a/noext").Body);
     }
 
@@ -84,6 +98,9 @@ public class VideoTests
         Assert.Equal("/upfile/pl/v1.jpg", site.Get("/comment.aspx?fileurl=/upfile/pl/v1.mp4").Body);
         byte[] jpg = File.ReadAllBytes(Path.Combine(site.Dir, "upfile/pl/v1.jpg"));
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpg[..2]);
+        site.Ffmpeg("testsrc=size=64x48:rate=5 -t 1", "/video/v2.mp4");
+        Assert.Equal("err", site.Get("/comment.aspx?fileurl=/video/v2.mp4").Body);
+        Assert.False(File.Exists(Path.Combine(site.Dir, "video/v2.jpg")));
     }
 
     [Fact]

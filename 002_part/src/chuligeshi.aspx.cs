@@ -43,7 +43,13 @@ public partial class chuligeshi : System.Web.UI.Page
 
         UploadManager um = new UploadManager();
 
-        um.uploadFile(localFile, saveKey, token, null, null);
+        //上传结果由回调告知，失败时抛出，不改地址也不删本地文件
+        bool ok = false;
+        um.uploadFile(localFile, saveKey, token, null, delegate(string key, ResponseInfo respInfo) { ok = respInfo.isOk(); });
+        if (!ok)
+        {
+            throw new Exception("上传失败");
+        }
 
         return baseurl+ saveKey;
        

@@ -83,15 +83,15 @@ public partial class qiniushangchuan : System.Web.UI.Page
         if (!this.Page.IsPostBack)
         {
             // Unprocessed rows are those whose chuli is null, empty or '否'; every branch below
-            // sets it to '是', so each row is handled once.
+            // sets it to '是', so each row is handled once, except a row whose storage request
+            // fails, which stays as it was and is tried again on the next run.
             DataTable dt = my_c.GetTable("select * from sl_jie where (chuli is null or chuli='' or chuli='否')");
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 if (dt.Rows[i]["shipindizhi"].ToString().IndexOf("http://") > -1)
                 {
-                    // The key is the text after the last '/', lowercased; it must match the object
-                    // name in the bucket, so mixed-case names will not be found.
-                    string key = dt.Rows[i]["shipindizhi"].ToString().Substring(dt.Rows[i]["shipindizhi"].ToString().LastIndexOf("/") + 1).ToLower();
+                    // The key is the text after the last '/', as the object is named in the bucket.
+                    string key = dt.Rows[i]["shipindizhi"].ToString().Substring(dt.Rows[i]["shipindizhi"].ToString().LastIndexOf("/") + 1);
                     string key_ext = "";
                     try
                     {
@@ -111,12 +111,14 @@ public partial class qiniushangchuan : System.Web.UI.Page
                         string new_jing_key = key.Substring(0, key.LastIndexOf(".")) + ".jpg";
                         try
                         {
-                            // Any error from the transcode request is swallowed, and the record is
-                            // still rewritten and marked below.
+                            // If either request fails, the record is left as it was.
                             zhuaneshi(key, new_key);//转码
+                            jietu(key, new_jing_key);//截图
                         }
                         catch
-                        { }
+                        {
+                            continue;
+                        }
 
 
                         // Replace swaps every occurrence of key in the address, not only the file

@@ -65,8 +65,8 @@ public partial class shipinjietu : System.Web.UI.Page
             Response.AddHeader("X-Content-Type-Options", "nosniff");
             string path = Request.QueryString["fileurl"].ToString();
 
-            // Lowercased, so "Clip.MP4" becomes the storage key "clip.mp4".
-            string name = path.Substring(path.LastIndexOf("/") + 1).ToLower() ;
+            // The storage key is the name as it stands, e.g. "Clip.MP4".
+            string name = path.Substring(path.LastIndexOf("/") + 1) ;
             string extname = "";
             try
             {
