@@ -51,7 +51,7 @@ public class AdminTests
         Dictionary<string, string> form = Form(number, "/upfile/ad1.png");
         form["neirong"] += "<img src=\"" + remote + "\"><img src=\"http://127.0.0.1:1/none.png\">";
         form["tu1"] = "on";
-        Site.Answer answer = site.PostBack(Add, form, Admin);
+        Site.Answer answer = site.PostBack(Add, form, "admin_id=o%27neil");
         Assert.Contains("err.aspx?err=增加信息成功！", answer.Location);
         string id = site.Scalar("select id from sl_xinwen where bianhao=@p0", number), text = site.Scalar("select neirong from sl_xinwen where id=@p0", id);
         string copy = Regex.Match(text, "<img src=\"(/upfile/\\d+\\.png)\">").Groups[1].Value;
@@ -64,7 +64,7 @@ public class AdminTests
             site.Scalar("select laiyuan,xingshi,shuxing,biaoqian,tupian,mima,classid,Filepath from sl_xinwen where id=@p0", id));
         Assert.EndsWith("{color:#ff0000}{b:yes}", site.Scalar("select biaoti from sl_xinwen where id=@p0", id));
         Assert.Equal("1", site.Scalar("select count(*) from sl_bianhao where bianhao=(select bianhao from sl_xinwen where id=@p0)", id));
-        Assert.Equal("admin,sl_xinwen{fenge}" + id + "{fenge}1", site.Scalar("select u1,u2 from sl_system where u4='文章审核' and u2 like @p0", "%{fenge}" + id + "{fenge}%"));
+        Assert.Equal("o'neil,sl_xinwen{fenge}" + id + "{fenge}1", site.Scalar("select u1,u2 from sl_system where u4='文章审核' and u2 like @p0", "%{fenge}" + id + "{fenge}%"));
         Assert.Contains("<p>学习 学习 课程</p>", System.IO.File.ReadAllText(File(path + id + ".html")));
         byte[] png = System.IO.File.ReadAllBytes(File("/upfile/ad1_s.png"));
         Assert.Equal((120, 90), (png[19] | png[18] << 8, png[23] | png[22] << 8));
@@ -119,6 +119,33 @@ public class AdminTests
         Assert.Equal("/admin/login.aspx", site.Get(Add).Location);
         Assert.Equal("/admin/login.aspx", site.Get("/admin/product_table_add.aspx?Model_id=1&classid=1&type=del&id=" + id).Location);
         Assert.Equal(id, site.Scalar("select id from sl_xinwen where id=@p0", id));
+    }
+
+    // A model of its own: two list boxes, two multi-select dropdowns, checkbox options that hold one another, a link and a price.
+    [Fact]
+    public void ControlsOfOneTypeKeepTheirOwnOptionsAndValues()
+    {
+        site.Exec("create table sl_ceshi (id int identity(1,1) primary key, classid int, Filepath nvarchar(255), liebiao1 nvarchar(50), xiala1 nvarchar(50), xiala2 nvarchar(50), liebiao2 nvarchar(50), xuanxiang nvarchar(50), lianjie nvarchar(50), jiage money)");
+        site.Exec("insert into sl_Model (u1) values('sl_ceshi')");
+        string model = site.Scalar("select max(id) from sl_Model"), add = "/admin/product_table_add.aspx?classid=1&Model_id=" + model;
+        foreach (var (name, type, value) in new[] { ("liebiao1", "列表框", ""), ("xiala1", "多选下拉框", "301"), ("xiala2", "多选下拉框", "302"), ("liebiao2", "列表框", ""), ("xuanxiang", "多选按钮组", "推荐|首页推荐"), ("lianjie", "链接", "link.aspx"), ("jiage", "货币", "") })
+        {
+            site.Exec("insert into sl_Field (Model_id,u1,u2,u3,u6,u8,u9) values(@p0,@p1,@p1,'',@p2,@p3,0)", model, name, type, value);
+        }
+        foreach (var (classid, name) in new[] { (209, "一年级"), (209, "二年级"), (301, "北京"), (302, "数学") })
+        {
+            site.Exec("insert into sl_Parameter (classid,u1,u3) values(@p0,@p1,0)", classid, name);
+        }
+        string[] grade = site.Scalar("select id from sl_Parameter where classid=209 order by id").Split('|');
+        string html = site.Get(add, Admin).Body;
+        foreach (string list in new[] { "liebiao1", "liebiao2" }) Assert.Matches("name=\"" + list + "\"[^>]*>\\s*<option value=\"" + grade[0] + "\">一年级</option>\\s*<option value=\"" + grade[1] + "\">二年级</option>\\s*</select>", html);
+        Assert.Matches("value=\"\\{k:\\d+,v:&#39;数学&#39;\\}\" name=\"xiala2_list\"", html);
+        site.PostBack(add, new Dictionary<string, string> { ["liebiao1"] = grade[0], ["xiala1"] = "x1", ["xiala2"] = "x2", ["liebiao2"] = grade[1], ["xuanxiang$0"] = "首页推荐", ["lianjie"] = grade[0] + "," + grade[1], ["jiage"] = "12.5", ["Button1"] = "提交" }, Admin);
+        string id = site.Scalar("select max(id) from sl_ceshi");
+        Assert.Equal(grade[0] + ",x1,x2," + grade[1] + ",首页推荐," + grade[0] + "," + grade[1] + ",12.5", site.Scalar("select liebiao1,xiala1,xiala2,liebiao2,xuanxiang,lianjie,jiage from sl_ceshi where id=@p0", id));
+        html = site.Get(add + "&type=edit&id=" + id, Admin).Body;
+        Assert.Equal(new[] { "checked=\"checked\" value=\"首页推荐\"", "value=\"推荐\"" }, Regex.Matches(html, "name=\"xuanxiang\\$\\d\" ([^/]*) />").Select(m => m.Groups[1].Value));
+        Assert.Contains("value=\"一年级,二年级\" name=\"lianjie_\"", html);
     }
 
     string Certification(string user)

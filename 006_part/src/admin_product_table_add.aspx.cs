@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Linq;
@@ -21,9 +22,11 @@ public class admin_product_table_add : System.Web.UI.Page
     protected HtmlForm form1;
     my_basic my_b = new my_basic();
     my_conn my_c = new my_conn();
-    static DataTable Model_dt = new DataTable();
+    DataTable Model_dt = new DataTable();
     string type = "";
     string parameter_list = "";
+    //数字和货币字段的值，作为sql参数@p0、@p1…
+    List<object> sql_canshu = new List<object>();
     my_html my_h = new my_html();
     string pic_m = "";
     private int jj = 0, i;
@@ -293,6 +296,7 @@ public class admin_product_table_add : System.Web.UI.Page
                 re_listbox.ID = id;
                 re_listbox.Height = 200;
                 re_listbox.SelectionMode = ListSelectionMode.Multiple;
+                jj = 0;
                 ListBox_set("209", 0, re_listbox);
 
                 c.Controls.Add(re_listbox);
@@ -584,6 +588,7 @@ public class admin_product_table_add : System.Web.UI.Page
                 {
                     TextBox TextBox1 = new TextBox();
                     TextBox1.ID = id + "_list";
+                    parameter_list = "";
                     Parameter_class(txt_value, 0);
                     TextBox1.Text = parameter_list;
                     TextBox1.CssClass = "yincang";
@@ -756,7 +761,8 @@ public class admin_product_table_add : System.Web.UI.Page
                 DataTable dt = new DataTable();
                 if (user_value != "")
                 {
-                    dt = my_c.GetTable("select * from " + ConfigurationSettings.AppSettings["Prefix"].ToString() + "Parameter where id in (" + user_value + ")");
+                    string[] ids = user_value.Split(',');
+                    dt = my_c.GetTable("select * from " + ConfigurationSettings.AppSettings["Prefix"].ToString() + "Parameter where id in (@p" + string.Join(",@p", Enumerable.Range(0, ids.Length)) + ")", ids);
                 }
                 string text_name = "";
                 for (int k = 0; k < dt.Rows.Count; k++)
@@ -785,6 +791,7 @@ public class admin_product_table_add : System.Web.UI.Page
                 re_listbox.ID = id;
                 re_listbox.Height = 200;
                 re_listbox.SelectionMode = ListSelectionMode.Multiple;
+                jj = 0;
                 ListBox_set("209", 0, re_listbox);
 
                 string[] field_value = new string[1000];
@@ -1051,7 +1058,8 @@ public class admin_product_table_add : System.Web.UI.Page
                 DataTable xgxz_list_dt = new DataTable();
                 if (user_value != "")
                 {
-                    xgxz_list_dt = my_c.GetTable("select * from " + table_name + " where id in (" + user_value + ")");
+                    string[] ids = user_value.Split(',');
+                    xgxz_list_dt = my_c.GetTable("select * from " + table_name + " where id in (@p" + string.Join(",@p", Enumerable.Range(0, ids.Length)) + ")", ids);
                 }
                 string text_name = "";
                 for (int k = 0; k < xgxz_list_dt.Rows.Count; k++)
@@ -1146,6 +1154,7 @@ public class admin_product_table_add : System.Web.UI.Page
                 {
                     TextBox TextBox1 = new TextBox();
                     TextBox1.ID = id + "_list";
+                    parameter_list = "";
                     Parameter_class(txt_value, 0);
                     TextBox1.Text = parameter_list;
                     TextBox1.CssClass = "yincang";
@@ -1224,7 +1233,7 @@ public class admin_product_table_add : System.Web.UI.Page
                     {
                         field_type.Items.Insert(0, dt_xuanze.Rows[i][shuzhu_sql].ToString());
                         field_type.Items[0].Value = dt_xuanze.Rows[i][shuzhu_sql].ToString();
-                        if (user_value.IndexOf(dt_xuanze.Rows[i][shuzhu_sql].ToString()) > -1)
+                        if (Array.IndexOf(Regex.Split(user_value, "\\$我是分隔符\\$"), dt_xuanze.Rows[i][shuzhu_sql].ToString()) > -1)
                         {
                             field_type.Items[0].Selected = true;
                         }
@@ -1246,7 +1255,7 @@ public class admin_product_table_add : System.Web.UI.Page
                     {
                         field_type.Items.Insert(0, field_value[i].ToString());
                         field_type.Items[0].Value = field_value[i].ToString();
-                        if (user_value.IndexOf(field_value[i].ToString()) > -1)
+                        if (Array.IndexOf(Regex.Split(user_value, "\\$我是分隔符\\$"), field_value[i].ToString()) > -1)
                         {
                             field_type.Items[0].Selected = true;
                         }
@@ -1528,7 +1537,8 @@ public class admin_product_table_add : System.Web.UI.Page
                                                     {
                                                         return "0";
                                                     }
-                                                    return my_b.c_string(temp_edit.Text.ToString());
+                                                    sql_canshu.Add(temp_edit.Text);
+                                                    return "@p" + (sql_canshu.Count - 1);
                                                 }
                                                 else
                                                 {
@@ -1877,7 +1887,7 @@ public class admin_product_table_add : System.Web.UI.Page
 
 
             //执行
-            my_c.genxin(sql);
+            my_c.genxin(sql, sql_canshu.ToArray());
             set_html(query_id("id"), file_path1, query_id("classid"), my_b.get_value("u1", ConfigurationSettings.AppSettings["Prefix"].ToString() + "Model", "where id=" + query_id("Model_id")), file_path1);
             Response.Redirect("err.aspx?err=修改信息成功！马上跳转到信息列表页面！&errurl=" + my_b.tihuan("product_table.aspx?classid=" + Request.QueryString["classid"].ToString() + "&Model_id=" + Request.QueryString["Model_id"].ToString() + "", "&", "fzw123") + "");
         }
@@ -1887,7 +1897,7 @@ public class admin_product_table_add : System.Web.UI.Page
             string sql = "insert into " + my_b.get_value("u1", ConfigurationSettings.AppSettings["Prefix"].ToString() + "Model", "where id=" + query_id("Model_id")) + " ";
             string file_path = "";
             //分类不为空
-            try
+            if (form1.FindControl("classid") != null)
             {
 
                 DropDownList tttt = new DropDownList();
@@ -1926,9 +1936,9 @@ public class admin_product_table_add : System.Web.UI.Page
                 int ida1 = rd1.Next(9000);
                 file_path = my_b.get_value("u7", ConfigurationSettings.AppSettings["Prefix"].ToString() + "sort", "where id=" + query_id("classid") + "") + add_time.Year.ToString() + "" + add_time.Month.ToString() + "" + add_time.Day.ToString() + "/";
                 sql = sql + ",'" + file_path + "')";
-                my_c.genxin(sql);
+                my_c.genxin(sql, sql_canshu.ToArray());
             }
-            catch
+            else
             {
                 //分类为空
                 sql = sql + "(";
@@ -1963,7 +1973,7 @@ public class admin_product_table_add : System.Web.UI.Page
                 int ida1 = rd1.Next(9000);
                 file_path = my_b.get_value("u7", ConfigurationSettings.AppSettings["Prefix"].ToString() + "sort", "where id=" + query_id("classid") + "") + add_time.Year.ToString() + "" + add_time.Month.ToString() + "" + add_time.Day.ToString() + "/";
                 sql = sql + ",'" + file_path + "'," + query_id("classid") + ")";
-                my_c.genxin(sql);
+                my_c.genxin(sql, sql_canshu.ToArray());
             }
 
             string id_max = my_c.GetTable("select max(id) as id from " + my_b.get_value("u1", ConfigurationSettings.AppSettings["Prefix"].ToString() + "Model", "where id=" + query_id("Model_id"))).Rows[0]["id"].ToString();
@@ -1973,7 +1983,7 @@ public class admin_product_table_add : System.Web.UI.Page
             {
                 String first_id = my_c.GetTable("select top 1 id from " + my_b.get_value("u1", ConfigurationSettings.AppSettings["Prefix"].ToString() + "Model", "where id=" + query_id("Model_id")) + " order by id desc").Rows[0]["id"].ToString();
                 string zhisushi = my_b.get_value("u1", ConfigurationSettings.AppSettings["Prefix"].ToString() + "Model", "where id=" + query_id("Model_id")) + "{fenge}" + first_id + "{fenge}" + query_id("Model_id") + "";
-                my_c.genxin("insert into " + ConfigurationSettings.AppSettings["Prefix"].ToString() + "system (u1,u2,u3,u4) values('" + my_b.k_cookie("admin_id") + "','" + zhisushi + "','" + Request.UserHostAddress.ToString() + "','文章审核')");
+                my_c.genxin("insert into " + ConfigurationSettings.AppSettings["Prefix"].ToString() + "system (u1,u2,u3,u4) values(@p0,@p1,@p2,'文章审核')", my_b.k_cookie("admin_id"), zhisushi, Request.UserHostAddress.ToString());
             }
             catch { }
             //---------
