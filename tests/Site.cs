@@ -64,10 +64,11 @@ public class Site : IDisposable
     public Answer Post(string path, IDictionary<string, string> form, string cookie = null) =>
         Send(new HttpRequestMessage(HttpMethod.Post, Url(path)) { Content = new FormUrlEncodedContent(form) }, cookie);
 
-    // A real postback: the page's own hidden state (view state, event validation) with the fields given.
-    public Answer PostBack(string path, IDictionary<string, string> fields, string cookie = null, (string Name, string File, string Text)? upload = null)
+    // A real postback: the page's own hidden state (view state, event validation) with the fields given;
+    // that state comes from page when given (a form loaded earlier), else from loading the page now.
+    public Answer PostBack(string path, IDictionary<string, string> fields, string cookie = null, (string Name, string File, string Text)? upload = null, string page = null)
     {
-        Dictionary<string, string> form = Hidden(Get(path, cookie).Body);
+        Dictionary<string, string> form = Hidden(page ?? Get(path, cookie).Body);
         foreach (var f in fields) form[f.Key] = f.Value;
         if (upload == null) return Post(path, form, cookie);
         MultipartFormDataContent content = new MultipartFormDataContent();
@@ -110,13 +111,13 @@ public class Site : IDisposable
     public void Exec(string sql, params object[] values) => Query(sql, values);
 
     // The installer page, chosen as a new user would: Sql Server on the stand-in, prefix sl_.
-    public Answer Install(string database, (string, string, string)? upload = null, string choice = "Sql Server") =>
+    public Answer Install(string database, (string, string, string)? upload = null, string choice = "Sql Server", string page = null) =>
         PostBack("/install/setup2.aspx", new Dictionary<string, string>
         {
             ["TextBox1"] = "学习网", ["TextBox2"] = "http://127.0.0.1", ["RadioButtonList1"] = choice, ["TextBox3"] = "upfile\\data\\edu.mdb",
             ["TextBox4"] = "127.0.0.1," + SqlPort, ["TextBox5"] = database, ["TextBox6"] = "sa", ["TextBox7"] = "", ["TextBox8"] = "sl_",
             ["RadioButtonList2"] = "企业网站", ["ImageButton1.x"] = "3", ["ImageButton1.y"] = "3",
-        }, null, upload);
+        }, null, upload, page);
 
     // A picture or video made with ffmpeg at a site path.
     public void Ffmpeg(string input, string sitePath)

@@ -62,12 +62,14 @@ public class InstallerTests : IClassFixture<Site>
     [Fact]
     public void InstalledSiteRefusesTheInstaller()
     {
-        string config = Path.Combine(site.Dir, "web.config");
+        string config = Path.Combine(site.Dir, "web.config"), form = site.Get("/install/setup2.aspx").Body;
         File.WriteAllText(config, File.ReadAllText(config).Replace("key=\"install\" value=\"0\"", "key=\"install\" value=\"1\""));
         site.WaitRestart();
         try
         {
             Assert.StartsWith("/admin/err.aspx?err=你已经安装过本系统", site.Get("/install/setup2.aspx").Location);
+            Assert.StartsWith("/admin/err.aspx?err=你已经安装过本系统", site.Install("again", page: form).Location);
+            Assert.DoesNotContain("database='again'", File.ReadAllText(config));
         }
         finally
         {

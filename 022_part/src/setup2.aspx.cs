@@ -30,14 +30,16 @@ public partial class install_setup2 : System.Web.UI.Page
 
     public void genxin(string sql_str, string sql_conn)
     {
-        SqlConnection sqlcom = new SqlConnection();
-        sqlcom.ConnectionString = sql_conn;
-        sqlcom.Open();
-        SqlCommand comm = new SqlCommand(sql_str, sqlcom);
+        using (SqlConnection sqlcom = new SqlConnection())
+        {
+            sqlcom.ConnectionString = sql_conn;
+            sqlcom.Open();
+            SqlCommand comm = new SqlCommand(sql_str, sqlcom);
 
-        comm.ExecuteNonQuery();
+            comm.ExecuteNonQuery();
 
-        sqlcom.Close();
+            sqlcom.Close();
+        }
     }
 
     public void set_conn(string conn)
@@ -50,16 +52,17 @@ public partial class install_setup2 : System.Web.UI.Page
 
     public void access_genxin(string sql_str,string access_conn)
     {
-        OleDbConnection ss = new OleDbConnection();
+        using (OleDbConnection ss = new OleDbConnection())
+        {
+            ss.ConnectionString = "provider=microsoft.jet.oledb.4.0;data source=" + System.Web.HttpContext.Current.Request.PhysicalApplicationPath + access_conn;
 
-        ss.ConnectionString = "provider=microsoft.jet.oledb.4.0;data source=" + System.Web.HttpContext.Current.Request.PhysicalApplicationPath + access_conn;
+            ss.Open();
+            OleDbCommand comm2 = new OleDbCommand(sql_str, ss);
 
-        ss.Open();
-        OleDbCommand comm2 = new OleDbCommand(sql_str, ss);
+            comm2.ExecuteNonQuery();
 
-        comm2.ExecuteNonQuery();
-
-        ss.Close();
+            ss.Close();
+        }
     }
 
     public void access_set_conn(string access_conn)
@@ -78,12 +81,13 @@ public partial class install_setup2 : System.Web.UI.Page
     }
     protected void Page_Load(object sender, EventArgs e)
     {
+        //提交安装表单时也要检查
+        if (System.Configuration.ConfigurationSettings.AppSettings["install"].ToString() != "0")
+        {
+            Response.Redirect("/admin/err.aspx?err=你已经安装过本系统，要重新安装请手动装修根目录下Web.config中install的值设为0！&errurl=" + my_b.tihuan("/admin/login.aspx", "&", "fzw123"));
+        } 
         if (!Page.IsPostBack)
         {
-            if (System.Configuration.ConfigurationSettings.AppSettings["install"].ToString() != "0")
-            {
-                Response.Redirect("/admin/err.aspx?err=你已经安装过本系统，要重新安装请手动装修根目录下Web.config中install的值设为0！&errurl=" + my_b.tihuan("/admin/login.aspx", "&", "fzw123"));
-            } 
             Directory.CreateDirectory(System.Web.HttpContext.Current.Request.PhysicalApplicationPath + "template/");
 
             if (System.Configuration.ConfigurationSettings.AppSettings["install"].ToString() != "0")
