@@ -47,6 +47,7 @@ public class DataPageTests
             site.Exec("insert into sl_time (yonghuming,laiyuanbianhao,dtime) values(@p0,1,@p1)", user, Month(back));
         }
         Assert.Equal(Chart(new() { [0] = "2", [5] = "1" }), Page("/xuexishichang.aspx?type=all", "xs15"));
+        Assert.EndsWith("{'name':'" + DateTime.Now.Month + "月','time':2},]}", Page("/xuexishichang.aspx?type=data", "xs15"));
     }
 
     [Fact]

@@ -26,7 +26,7 @@ public partial class canjiamoni : System.Web.UI.Page
                 Response.Write("err");
                 Response.End();
             }
-            string type = Request.QueryString["type"].ToString();
+            string type = Request.QueryString["type"] ?? "";
 
             DateTime today = DateTime.Now;
             DateTime months;

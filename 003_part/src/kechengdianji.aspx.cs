@@ -29,7 +29,7 @@ public class kechengdianji : System.Web.UI.Page
 
 			}
 
-			string stype = Request.QueryString["type"].ToString(); 
+			string stype = Request.QueryString["type"] ?? ""; 
 			string bo;
 			string wo;
 			bo="";

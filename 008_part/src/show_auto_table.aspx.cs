@@ -101,7 +101,7 @@ public partial class admin_show_auto_table : System.Web.UI.Page
             int _row, _col;
             row = 1;
             col = 2;
-            for (_row = 0; _row < dt0.Rows.Count; _row++)
+            for (_row = 0; _row < dt0.Rows.Count && dt2.Rows.Count > 0; _row++)
             {
 
                 for (_col = 0; _col < row; _col++)
@@ -131,8 +131,7 @@ public partial class admin_show_auto_table : System.Web.UI.Page
                         {
 
 
-                            // dt2.Rows[0] assumes the record exists; if it does not, this line
-                            // throws.
+                            // dt2.Rows[0] is the record; without one the loop above shows no rows.
                             this.set_kj_edit(TableCell0, dt0.Rows[_row]["u6"].ToString(), dt0.Rows[_row]["u1"].ToString(), dt0.Rows[_row]["u8"].ToString(), dt2.Rows[0][dt0.Rows[_row]["u1"].ToString()].ToString());
 
 

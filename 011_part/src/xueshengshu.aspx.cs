@@ -29,7 +29,7 @@ public partial class xueshengshu : System.Web.UI.Page
                 Response.Write("err");
                 Response.End();
             }
-            string type = Request.QueryString["type"].ToString();
+            string type = Request.QueryString["type"] ?? "";
             System.DateTime dtime1 = System.DateTime.Now;
             System.DateTime dtime2 = System.DateTime.Now;
             string biaoti = "";

@@ -25,7 +25,7 @@ public partial class xuexishichang : System.Web.UI.Page
             }
 
 
-            string type = Request.QueryString["type"].ToString();
+            string type = Request.QueryString["type"] ?? "";
 
             DateTime ddd = DateTime.Now;
             DateTime ddd2 = DateTime.Now;
@@ -70,7 +70,7 @@ public partial class xuexishichang : System.Web.UI.Page
             {
                 // Each pair already ends with a comma, so the last one leaves a trailing comma
                 // before "]".
-                Response.Write("{'list':[" + shuju + "]");
+                Response.Write("{'list':[" + shuju + "]}");
 
             }
             if (type == "all")

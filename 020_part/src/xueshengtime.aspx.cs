@@ -27,7 +27,7 @@ public partial class xueshengtime : System.Web.UI.Page
                 base.Response.Write("err");
                 base.Response.End();
             }
-            string str = base.Request.QueryString["type"].ToString();
+            string str = base.Request.QueryString["type"] ?? "";
             string s = "";
             string str2 = "";
             string safeUser = (str3 ?? "").Replace("'", "''");

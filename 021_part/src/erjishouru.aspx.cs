@@ -29,7 +29,7 @@ public partial class erjishouru : System.Web.UI.Page
             }
             from_user = (from_user ?? "").Replace("'", "''");
 
-            string type = Request.QueryString["type"].ToString();
+            string type = Request.QueryString["type"] ?? "";
             //创建变量
             DateTime dang_qian_shi_jian = System.DateTime.Now;//当前时间
 

@@ -28,7 +28,7 @@ public partial class kechengshouru : System.Web.UI.Page
                 Response.Write("err");
                 Response.End();
             }
-            string bianliang = Request.QueryString["type"].ToString();//维度
+            string bianliang = Request.QueryString["type"] ?? "";//维度
             string quyu = "";
             string shuju = "";
             // Doubling single quotes keeps the user name inside the SQL string literal.
