@@ -17,18 +17,18 @@ public partial class Comment : System.Web.UI.Page
     {
         if (!this.Page.IsPostBack)
         {
-            string imgUrl = Request.QueryString["fileurl"].ToString();
-            string extname = imgUrl.Substring(imgUrl.LastIndexOf("."));
-            string imgTO = imgUrl.Replace(extname, ".jpg");
+            string videoUrl = Request.QueryString["fileurl"].ToString();
+            string extname = videoUrl.Substring(videoUrl.LastIndexOf("."));
+            string jpgUrl = videoUrl.Replace(extname, ".jpg");
             //只处理上传目录中的视频，截图也存在那里
             string upfile = Server.MapPath("~/upfile/");
-            if (!System.IO.Path.GetFullPath(Server.MapPath(imgUrl)).StartsWith(upfile) || !System.IO.Path.GetFullPath(Server.MapPath(imgTO)).StartsWith(upfile))
+            if (!System.IO.Path.GetFullPath(Server.MapPath(videoUrl)).StartsWith(upfile) || !System.IO.Path.GetFullPath(Server.MapPath(jpgUrl)).StartsWith(upfile))
             {
                 Response.Write("err");
                 return;
             }
-            operateMethod.catchImg(Server.MapPath(imgUrl), Server.MapPath(imgTO));
-            Response.Write(imgTO); 
+            operateMethod.catchImg(Server.MapPath(videoUrl), Server.MapPath(jpgUrl));
+            Response.Write(jpgUrl); 
         }
     }    
    

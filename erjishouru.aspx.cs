@@ -36,7 +36,7 @@ public partial class erjishouru : System.Web.UI.Page
             DateTime shi_jian_bian_liang = System.DateTime.Now;//时间变量
             string legend = "";
             string nian_yue_shuju = "";//年月数据
-            string html = "";
+            string shuju = "";
             string jine = "";
 
             //循环
@@ -57,13 +57,13 @@ public partial class erjishouru : System.Web.UI.Page
                 {
                     legend = " '" + shi_jian_bian_liang.Month + "月'";
                     nian_yue_shuju = jine;
-                    html = html + "{'name':'" + shi_jian_bian_liang.Month + "月','time':" + jine + "},";
+                    shuju = shuju + "{'name':'" + shi_jian_bian_liang.Month + "月','time':" + jine + "},";
                 }
                 else
                 {
                     legend = legend + ", '" + shi_jian_bian_liang.Month + "月'";
                     nian_yue_shuju= nian_yue_shuju + "," + jine;
-                    html = html + "{'name':'" + shi_jian_bian_liang.Month + "月','time':" + jine + "},";
+                    shuju = shuju + "{'name':'" + shi_jian_bian_liang.Month + "月','time':" + jine + "},";
                 }
 
             }
@@ -80,7 +80,7 @@ public partial class erjishouru : System.Web.UI.Page
 
             if (type == "data")
             {
-                Response.Write("{'list':[" + html + "]}");
+                Response.Write("{'list':[" + shuju + "]}");
             }
             if (type == "all")
             {

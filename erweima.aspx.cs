@@ -12,8 +12,6 @@ public partial class erweima : System.Web.UI.Page
     private my_basic my_b = new my_basic();
     private my_conn my_c = new my_conn();
     private my_html my_h = new my_html();
-    private string type = "";
-    private DataTable dt = new DataTable();
 
     private static string Sql(string value)
     {
@@ -66,8 +64,8 @@ public partial class erweima : System.Web.UI.Page
                 }
 
             }
-            string a = System.IO.File.ReadAllText(System.Web.HttpContext.Current.Request.PhysicalApplicationPath + "/template/" + ConfigurationSettings.AppSettings["template"].ToString() + "/erweima.html", Encoding.Default);
-            Response.Write(my_h.Single_page(a));
+            string template = System.IO.File.ReadAllText(System.Web.HttpContext.Current.Request.PhysicalApplicationPath + "/template/" + ConfigurationSettings.AppSettings["template"].ToString() + "/erweima.html", Encoding.Default);
+            Response.Write(my_h.Single_page(template));
         }
     }
 }

@@ -30,47 +30,45 @@ public class kechengdianji : System.Web.UI.Page
 			}
 
 			string stype = Request.QueryString["type"] ?? ""; 
-			string bo;
-			string wo;
-			bo="";
-			wo="";
+			string biaoti="";
+			string renqi="";
 			// Doubling single quotes keeps the user name inside the SQL string literal.
 			string safeUser = (cookievalue ?? "").Replace("'", "''");
-			DataTable planTable = my_c.GetTable("select * from sl_kecheng where yonghuming='"+safeUser+"' order by renqi desc"); 
+			DataTable kechengTable = my_c.GetTable("select * from sl_kecheng where yonghuming='"+safeUser+"' order by renqi desc"); 
 		 // Takes at most the first six rows (indexes 0 to 5); with fewer rows the guard skips the
 		 // rest, and with none both strings stay empty.
 		 for(int i=0;i<=5;i++)
 		 {
-			   if(i<planTable.Rows.Count)
+			   if(i<kechengTable.Rows.Count)
 			   {
-            	 if (bo=="")
+            	 if (biaoti=="")
             		 {
 					 		// Each title is JavaScript-string-encoded and wrapped in single
-					 		// quotes, so bo reads as the items of a JS array, e.g. 'A', 'B'.
-					 		bo=" '"+HttpUtility.JavaScriptStringEncode(planTable.Rows[i]["biaoti"].ToString())+"'";
+					 		// quotes, so biaoti reads as the items of a JS array, e.g. 'A', 'B'.
+					 		biaoti=" '"+HttpUtility.JavaScriptStringEncode(kechengTable.Rows[i]["biaoti"].ToString())+"'";
                 			
-					        wo= planTable.Rows[i]["renqi"].ToString();
+					        renqi= kechengTable.Rows[i]["renqi"].ToString();
                 		 }
         	      	 else
                 		 {
-					 		bo=bo+", '"+HttpUtility.JavaScriptStringEncode(planTable.Rows[i]["biaoti"].ToString())+"'";
+					 		biaoti=biaoti+", '"+HttpUtility.JavaScriptStringEncode(kechengTable.Rows[i]["biaoti"].ToString())+"'";
                 			
-					        wo= wo+","+planTable.Rows[i]["renqi"].ToString();
+					        renqi= renqi+","+kechengTable.Rows[i]["renqi"].ToString();
                		 	 }
 			   }
          }
 		 		if (stype=="categories")
 			 		{
-					  Response.Write(bo);
+					  Response.Write(biaoti);
 			 		}
 		 		if (stype=="shijian")
 			 		{
-					  Response.Write(wo);
+					  Response.Write(renqi);
 			 		}
 		 		// "all" joins titles and counts with a pipe, e.g. 'A', 'B'|12,7.
 		 		if (stype=="all")
 			 		{
-					  Response.Write(bo+"|"+wo);
+					  Response.Write(biaoti+"|"+renqi);
 			 		}
 
 

@@ -18,54 +18,54 @@ public partial class kechengshouru : System.Web.UI.Page
 
         if (!Page.IsPostBack)
         {
-            string id = "";
+            string user_name = "";
             try
             {
-                id = my_b.k_cookie("user_name");
+                user_name = my_b.k_cookie("user_name");
             }
             catch
             {
                 Response.Write("err");
                 Response.End();
             }
-            string bianliang = Request.QueryString["type"] ?? "";//维度
-            string quyu = "";
+            string type = Request.QueryString["type"] ?? "";//维度
+            string biaoti = "";
             string shuju = "";
             // Doubling single quotes keeps the user name inside the SQL string literal.
-            string safeId = (id ?? "").Replace("'", "''");
+            string safeUser = (user_name ?? "").Replace("'", "''");
             // Each course's "shu" is the sum of "jine" over paid orders whose cart rows point at
             // that course; a course with no paid orders gets a null sum and an empty string in the
             // data list.
-            DataTable chuangkou = my_c.GetTable("select *,(select sum(o.jine) from sl_kc_order as o,sl_kc_cart as c where o.dingdanhao=c.dingdanhao and o.zhuangtai='已付款' and c.laiyuanbianhao=kc.id) as shu from sl_kecheng as kc where kc.yonghuming='" + safeId + "' order by shu desc"); ;
+            DataTable dt = my_c.GetTable("select *,(select sum(o.jine) from sl_kc_order as o,sl_kc_cart as c where o.dingdanhao=c.dingdanhao and o.zhuangtai='已付款' and c.laiyuanbianhao=kc.id) as shu from sl_kecheng as kc where kc.yonghuming='" + safeUser + "' order by shu desc");
             // Stops after six rows even when the instructor has more courses; rows arrive ordered
             // by revenue, highest first.
-            for (int i = 0; i <= 5 && i < chuangkou.Rows.Count; i++)
+            for (int i = 0; i <= 5 && i < dt.Rows.Count; i++)
             {
-                if (quyu == "")
+                if (biaoti == "")
                 {
                     // Titles are quoted and escaped so the list can be read as JavaScript string
                     // literals.
-                    quyu = " '" + HttpUtility.JavaScriptStringEncode(chuangkou.Rows[i]["biaoti"].ToString()) + "'";
-                    shuju = chuangkou.Rows[i]["shu"].ToString();
+                    biaoti = " '" + HttpUtility.JavaScriptStringEncode(dt.Rows[i]["biaoti"].ToString()) + "'";
+                    shuju = dt.Rows[i]["shu"].ToString();
                 }
                 else
                 {
-                    quyu = quyu + ", '" + HttpUtility.JavaScriptStringEncode(chuangkou.Rows[i]["biaoti"].ToString()) + "'";
-                    shuju = shuju + "," + chuangkou.Rows[i]["shu"].ToString();
+                    biaoti = biaoti + ", '" + HttpUtility.JavaScriptStringEncode(dt.Rows[i]["biaoti"].ToString()) + "'";
+                    shuju = shuju + "," + dt.Rows[i]["shu"].ToString();
                 }
             }
-            if (bianliang == "categories")
+            if (type == "categories")
             {
-                Response.Write(quyu);
+                Response.Write(biaoti);
             }
-            if (bianliang == "shijian")
+            if (type == "shijian")
             {
                 Response.Write(shuju);
             }
-            if (bianliang == "all")
+            if (type == "all")
             {
                 // "all" joins titles and figures with "|", so a reader splits on the first bar.
-                Response.Write(quyu + "|" + shuju);
+                Response.Write(biaoti + "|" + shuju);
             }
         }
     }

@@ -22,16 +22,16 @@ public partial class load : System.Web.UI.Page {
             bh = bhValue.ToString();
             string safeName = (u_name ?? "").Replace("'", "''");
             if (type == "kepuzhishi") { //科普知识视频
-                DataTable sPic = my_c.GetTable("select * from sl_kepuzhishi where id=" + bh);
+                DataTable ziliao = my_c.GetTable("select * from sl_kepuzhishi where id=" + bh);
                 DataTable order = my_c.GetTable("select * from sl_zhishi_order where yonghuming='" + safeName + "' and laiyuanbianhao=" + bh + " and zhuangtai='已付款'");
                 if (order.Rows.Count > 0) {
-                    Response.Write(sPic.Rows[0]["wendangdizhi"].ToString() + "|" + sPic.Rows[0]["shipindizhi"].ToString());
+                    Response.Write(ziliao.Rows[0]["wendangdizhi"].ToString() + "|" + ziliao.Rows[0]["shipindizhi"].ToString());
                 }
             } else {
-                DataTable sPic = my_c.GetTable("select * from sl_wendang where id=" + bh);
+                DataTable ziliao = my_c.GetTable("select * from sl_wendang where id=" + bh);
                 DataTable order = my_c.GetTable("select * from sl_wd_order where yonghuming='" + safeName + "' and laiyuanbianhao=" + bh + " and zhuangtai='已付款'");
                 if (order.Rows.Count > 0) {
-                    Response.Write(sPic.Rows[0]["wenjian"].ToString());
+                    Response.Write(ziliao.Rows[0]["wenjian"].ToString());
                 }
             }
         }

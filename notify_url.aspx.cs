@@ -34,9 +34,9 @@ public partial class notify_url : System.Web.UI.Page {
             Notify aliNotify = new Notify();
             aliNotify.Verify(sArray, Request.Form["notify_id"], Request.Form["sign"]);
 
-            string throu = "";
+            string tablename = "";
             try {
-                throu = Request.QueryString["tablename"].ToString();
+                tablename = Request.QueryString["tablename"].ToString();
             }
             catch { }
 
@@ -55,29 +55,29 @@ public partial class notify_url : System.Web.UI.Page {
 
             if (Request.Form["trade_status"] == "TRADE_FINISHED") {
                 //交易成功结束
-                my_c.genxin("update sl_" + sql_name(throu) + " set zhuangtai='已付款' where dingdanhao='" + sql_str(out_trade_no) + "'");
+                my_c.genxin("update sl_" + sql_name(tablename) + " set zhuangtai='已付款' where dingdanhao='" + sql_str(out_trade_no) + "'");
                 my_c.genxin("insert into sl_system (u1,u2,u3,u4) values('" + sql_str(yonghuming) + "','" + sql_str(out_trade_no) + "','" + sql_str(Request.UserHostAddress.ToString()) + "','会员订单')");
                 string tishi = "";
-                if (throu == "hotel_order") {
+                if (tablename == "hotel_order") {
                     tishi = "酒店付款成功";
                 }
-                else if (throu == "zuche_order") {
+                else if (tablename == "zuche_order") {
                     tishi = "租车付款成功";
                 }
-                else if (throu == "qianzheng_order") {
+                else if (tablename == "qianzheng_order") {
                     tishi = "签证付款成功";
                 }
                 else {
                     tishi = "线路付款成功";
                 }
-                my_b.post_duan(out_trade_no, "sl_" + throu, tishi);
-                Response.Redirect("/err.aspx?err=" + "支付成功！&errurl=" + my_b.tihuan("/single.aspx?m=orderok&dingdanhao=" + out_trade_no + "&tablename=" + throu, "&", "fzw123"));
+                my_b.post_duan(out_trade_no, "sl_" + tablename, tishi);
+                Response.Redirect("/err.aspx?err=" + "支付成功！&errurl=" + my_b.tihuan("/single.aspx?m=orderok&dingdanhao=" + out_trade_no + "&tablename=" + tablename, "&", "fzw123"));
             }
             else if (Request.Form["trade_status"] == "TRADE_SUCCESS") {
                 //交易成功结束
-                my_c.genxin("update sl_" + sql_name(throu) + " set zhuangtai='已付款' where dingdanhao='" + sql_str(out_trade_no) + "'");
+                my_c.genxin("update sl_" + sql_name(tablename) + " set zhuangtai='已付款' where dingdanhao='" + sql_str(out_trade_no) + "'");
                 my_c.genxin("insert into sl_system (u1,u2,u3,u4) values('" + sql_str(yonghuming) + "','" + sql_str(out_trade_no) + "','" + sql_str(Request.UserHostAddress.ToString()) + "','会员订单')");
-                Response.Redirect("/err.aspx?err=" + "支付成功！&errurl=" + my_b.tihuan("/single.aspx?m=orderok&dingdanhao=" + out_trade_no + "&tablename=" + throu, "&", "fzw123"));
+                Response.Redirect("/err.aspx?err=" + "支付成功！&errurl=" + my_b.tihuan("/single.aspx?m=orderok&dingdanhao=" + out_trade_no + "&tablename=" + tablename, "&", "fzw123"));
             }
             else {
                 Response.Redirect("/err.aspx?err=" + "已经支付！&errurl=" + my_b.tihuan("/", "&", "fzw123"));

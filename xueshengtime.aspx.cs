@@ -17,52 +17,52 @@ public partial class xueshengtime : System.Web.UI.Page
     {
         if (!this.Page.IsPostBack)
         {
-            string str3 = "";
+            string user_name = "";
             try
             {
-                str3 = my_b.k_cookie("user_name");
+                user_name = my_b.k_cookie("user_name");
             }
             catch
             {
-                base.Response.Write("err");
-                base.Response.End();
+                Response.Write("err");
+                Response.End();
             }
-            string str = base.Request.QueryString["type"] ?? "";
-            string s = "";
-            string str2 = "";
-            string safeUser = (str3 ?? "").Replace("'", "''");
+            string type = Request.QueryString["type"] ?? "";
+            string biaoti = "";
+            string shijian = "";
+            string safeUser = (user_name ?? "").Replace("'", "''");
             // Doubling single quotes keeps a user name containing an apostrophe inside the SQL
             // string literal. The subquery counts sl_time rows per course into "shu", and ordering
             // by it descending puts the busiest courses first.
-            DataTable table = this.my_c.GetTable("select *,(select count(id) from sl_time as t where t.laiyuanbianhao=kc.id) as shu from sl_kecheng as kc where kc.yonghuming='" + safeUser + "' order by shu desc");
+            DataTable table = my_c.GetTable("select *,(select count(id) from sl_time as t where t.laiyuanbianhao=kc.id) as shu from sl_kecheng as kc where kc.yonghuming='" + safeUser + "' order by shu desc");
             // Takes at most six rows (indexes 0 to 5); with no rows both strings stay empty.
             for (int i = 0; (i <= 5) && (i < table.Rows.Count); i++)
             {
-                if (s == "")
+                if (biaoti == "")
                 {
                     // Titles are JavaScript-encoded and single-quoted so they can sit in a chart's
                     // category list, e.g. 'A', 'B'.
-                    s = " '" + HttpUtility.JavaScriptStringEncode(table.Rows[i]["biaoti"].ToString()) + "'";
-                    str2 = table.Rows[i]["shu"].ToString();
+                    biaoti = " '" + HttpUtility.JavaScriptStringEncode(table.Rows[i]["biaoti"].ToString()) + "'";
+                    shijian = table.Rows[i]["shu"].ToString();
                 }
                 else
                 {
-                    s = s + ", '" + HttpUtility.JavaScriptStringEncode(table.Rows[i]["biaoti"].ToString()) + "'";
-                    str2 = str2 + "," + table.Rows[i]["shu"].ToString();
+                    biaoti = biaoti + ", '" + HttpUtility.JavaScriptStringEncode(table.Rows[i]["biaoti"].ToString()) + "'";
+                    shijian = shijian + "," + table.Rows[i]["shu"].ToString();
                 }
             }
-            if (str == "categories")
+            if (type == "categories")
             {
-                base.Response.Write(s);
+                Response.Write(biaoti);
             }
-            if (str == "shijian")
+            if (type == "shijian")
             {
-                base.Response.Write(str2);
+                Response.Write(shijian);
             }
-            if (str == "all")
+            if (type == "all")
             {
                 // All returns titles, a pipe, then counts, e.g. 'A', 'B'|7,3.
-                base.Response.Write(s + "|" + str2);
+                Response.Write(biaoti + "|" + shijian);
             }
         }
     }

@@ -27,8 +27,8 @@ public partial class xuexishichang : System.Web.UI.Page
 
             string type = Request.QueryString["type"] ?? "";
 
-            DateTime ddd = DateTime.Now;
-            DateTime ddd2 = DateTime.Now;
+            DateTime today = DateTime.Now;
+            DateTime months = DateTime.Now;
             string fenlei = "";
             string sl = "";
             string shuju = "";
@@ -38,22 +38,22 @@ public partial class xuexishichang : System.Web.UI.Page
             // counts share one order.
             for (int i = -11; i <= 0; i++)
             {
-                ddd2 = ddd.AddMonths(i);
+                months = today.AddMonths(i);
                 // datediff(month, ...) = 0 matches rows whose dtime falls in the same calendar
-                // month as ddd2, whatever the day.
-                DataTable tableall = my_c.GetTable("select * from sl_time where datediff(month, dtime ,'" + ddd2.ToString() + "') = 0 and yonghuming='" + safeName + "'");
+                // month as months, whatever the day.
+                DataTable tableall = my_c.GetTable("select * from sl_time where datediff(month, dtime ,'" + months.ToString() + "') = 0 and yonghuming='" + safeName + "'");
                 // The first month gets no leading comma; later months are appended with one.
                 if (fenlei == "")
                 {
-                    fenlei = " '" + ddd2.Month + "月'";
+                    fenlei = " '" + months.Month + "月'";
                     sl = tableall.Rows.Count.ToString();
-                    shuju = shuju + "{'name':'" + ddd2.Month + "月','time':" + tableall.Rows.Count + "},";
+                    shuju = shuju + "{'name':'" + months.Month + "月','time':" + tableall.Rows.Count + "},";
                 }
                 else
                 {
-                    fenlei = fenlei + ", '" + ddd2.Month + "月'";
+                    fenlei = fenlei + ", '" + months.Month + "月'";
                     sl = sl + "," + tableall.Rows.Count.ToString();
-                    shuju = shuju + "{'name':'" + ddd2.Month + "月','time':" + tableall.Rows.Count + "},";
+                    shuju = shuju + "{'name':'" + months.Month + "月','time':" + tableall.Rows.Count + "},";
                 }
             }
             if (type == "categories")
