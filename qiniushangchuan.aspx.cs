@@ -27,11 +27,11 @@ public partial class qiniushangchuan : System.Web.UI.Page
        
            
           
-         string avthumb_mode = "vframe/jpg/offset/1/w/480/h/360/rotate/90"; //截取图片格式
+         string vframe_mode = "vframe/jpg/offset/1/w/480/h/360/rotate/90"; //截取图片格式
          string pipeline = "videopipeline";
            //转码是使用的队列名称。 
-         string notifyURL = Qiniu.Util.Base64URLSafe.Encode("video:" + newkey);
-        string[] fopArray = new string[] { avthumb_mode + "|saveas/" + notifyURL };
+         string saveEntryUri = Qiniu.Util.Base64URLSafe.Encode(bucket + ":" + newkey);
+        string[] fopArray = new string[] { vframe_mode + "|saveas/" + saveEntryUri };
 
          Qiniu.RS.Pfop client = new Qiniu.RS.Pfop();
          Uri notifyUri = new Uri("http://new.videosite.example/");
@@ -45,7 +45,7 @@ public partial class qiniushangchuan : System.Web.UI.Page
 
 
      }
-     public void zhuaneshi(string key, string newkey)
+     public void zhuangeshi(string key, string newkey)
      {
          // 初始化Qiniu类
          Qiniu.Conf.Config.ACCESS_KEY = "YOUR_ACCESS_KEY";
@@ -61,8 +61,8 @@ public partial class qiniushangchuan : System.Web.UI.Page
          string avthumb_mode = "avthumb/mp4/ab/160k/ar/44100/acodec/libfaac/r/30/vb/2200k/vcodec/libx264/s/1280x720/autoscale/1/stripmeta/0";
          string pipeline = "videopipeline";
          //转码是使用的队列名称。 
-         string notifyURL = Qiniu.Util.Base64URLSafe.Encode("video:" + newkey);
-         string[] fopArray = new string[] { avthumb_mode + "|saveas/" + notifyURL };
+         string saveEntryUri = Qiniu.Util.Base64URLSafe.Encode(bucket + ":" + newkey);
+         string[] fopArray = new string[] { avthumb_mode + "|saveas/" + saveEntryUri };
 
          Qiniu.RS.Pfop client = new Qiniu.RS.Pfop();
          Uri notifyUri = new Uri("http://new.videosite.example/");
@@ -112,7 +112,7 @@ public partial class qiniushangchuan : System.Web.UI.Page
                         try
                         {
                             // If either request fails, the record is left as it was.
-                            zhuaneshi(key, new_key);//转码
+                            zhuangeshi(key, new_key);//转码
                             jietu(key, new_jing_key);//截图
                         }
                         catch

@@ -24,9 +24,9 @@ public partial class shipinjietu : System.Web.UI.Page
         Qiniu.Conf.Config.SECRET_KEY = "YOUR_SECRET_KEY";
 
 
-        //获取资源的原始路径，这里input是空间名称，key是文件名称
-        string input = "video";
-        var path = new Qiniu.RS.EntryPath(input, key);
+        //获取资源的原始路径，这里bucket是空间名称，key是文件名称
+        string bucket = "video";
+        var path = new Qiniu.RS.EntryPath(bucket, key);
 
 
 
@@ -42,11 +42,11 @@ public partial class shipinjietu : System.Web.UI.Page
         //saveas参数需要做urlsafe_base64_encode转换
         var targetBucket = "video"; 
         // The saveas target is "bucket:key", encoded as URL-safe Base64.
-        var saveEntryURi = Qiniu.Util.Base64URLSafe.Encode(targetBucket + ":" + newkey);
+        var saveEntryUri = Qiniu.Util.Base64URLSafe.Encode(targetBucket + ":" + newkey);
 
         var fops = new string[1];
         // The "|" chains saveas onto the frame command, so its output is stored under newkey.
-        fops[0] = fops_jietu + "|saveas/" + saveEntryURi;
+        fops[0] = fops_jietu + "|saveas/" + saveEntryUri;
 
         var client = new Qiniu.RS.Pfop();
         var notifyURL = new Uri("http://new.sample-site.example/");
