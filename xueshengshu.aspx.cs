@@ -1,4 +1,4 @@
- using System;
+using System;
 using System.Data;
 using System.Linq;
 using System.Web;
@@ -30,8 +30,6 @@ public partial class xueshengshu : System.Web.UI.Page
                 Response.End();
             }
             string type = Request.QueryString["type"] ?? "";
-            System.DateTime dtime1 = System.DateTime.Now;
-            System.DateTime dtime2 = System.DateTime.Now;
             string biaoti = "";
             string shijian = "";
             // Doubling single quotes keeps a quote in the cookie value from closing the SQL

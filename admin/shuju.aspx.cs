@@ -10,17 +10,8 @@ using System.Data.SqlClient;
 
 public partial class admin_shuju : System.Web.UI.Page
 {
-    my_basic my_b;
-    my_conn my_c;
-
-    /// <summary>
-    /// ASP.NET builds a new page object for every request, so both fields are recreated each time.
-    /// </summary>
-    public admin_shuju()
-    {
-        this.my_b= new my_basic();
-        this.my_c= new my_conn();
-    }
+    my_basic my_b = new my_basic();
+    my_conn my_c = new my_conn();
 
     protected void Page_Load(object sender, EventArgs e)
     {

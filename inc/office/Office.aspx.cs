@@ -8,13 +8,7 @@ using System.Web.UI.HtmlControls;
 
 public partial class inc_office_Office : System.Web.UI.Page
 {
-    my_basic my_b;
-
-    public inc_office_Office()
-    {
-        // Web Forms builds a new page per request, so my_b is assigned before Page_Load runs.
-        my_b = new my_basic();
-    }
+    my_basic my_b = new my_basic();
 
     protected void Page_Load(object sender, EventArgs e)
     {
