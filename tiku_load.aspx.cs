@@ -16,24 +16,6 @@ public partial class tiku_load : System.Web.UI.Page
     my_basic my_b = new my_basic();
     my_conn my_c = new my_conn();
     my_html my_h = new my_html();
-    #region my_tiku
-    protected System.Web.Profile.DefaultProfile Profile
-    {
-        get
-        {
-            return (System.Web.Profile.DefaultProfile)this.Context.Profile;
-        }
-    }
-
-    // Returns an HttpApplication object for the current Web request.
-    protected System.Web.HttpApplication ApplicationInstance
-    {
-        get
-        {
-            return this.Context.ApplicationInstance;
-        }
-    }
-    #endregion
 
     protected void Page_Load(object sender, EventArgs e)
     {

@@ -7,25 +7,10 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Drawing.Printing;
 using LitJson;
-using System.Web.Profile;
 using Qiniu.Util;
 
 public partial class videouploader_houtai :System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
 {
-    protected DefaultProfile Profile
-    {
-        get
-        {
-            return (DefaultProfile)this.Context.Profile;
-        }
-    }
-    protected System.Web.HttpApplication ApplicationInstance
-    {
-        get
-        {
-            return this.Context.ApplicationInstance;
-        }
-    }
     private my_basic my_b = new my_basic();
     private my_conn my_c = new my_conn();
     private my_html my_h = new my_html();
