@@ -19,10 +19,10 @@ public partial class install_setup2 : System.Web.UI.Page
     {
         XmlDocument doc = new XmlDocument();
         string path = System.Web.HttpContext.Current.Request.PhysicalApplicationPath + "\\web.config";
-        string path1 = "/configuration/appSettings/add[@key='?']";
+        string xpath = "/configuration/appSettings/add[@key='?']";
 
         doc.Load(path);
-        XmlNode xnode = doc.SelectSingleNode(path1.Replace("?", t_v));
+        XmlNode xnode = doc.SelectSingleNode(xpath.Replace("?", t_v));
         xnode.Attributes["value"].InnerText = w_v;
         doc.Save(path);
 
@@ -30,46 +30,43 @@ public partial class install_setup2 : System.Web.UI.Page
 
     public void genxin(string sql_str, string sql_conn)
     {
-        using (SqlConnection sqlcom = new SqlConnection())
+        using (SqlConnection conn = new SqlConnection())
         {
-            sqlcom.ConnectionString = sql_conn;
-            sqlcom.Open();
-            SqlCommand comm = new SqlCommand(sql_str, sqlcom);
+            conn.ConnectionString = sql_conn;
+            conn.Open();
+            SqlCommand comm = new SqlCommand(sql_str, conn);
 
             comm.ExecuteNonQuery();
 
-            sqlcom.Close();
+            conn.Close();
         }
     }
 
     public void set_conn(string conn)
     {
-        SqlConnection sqlcom = new SqlConnection();
-        sqlcom.ConnectionString = conn;
-        sqlcom.Open();
-        sqlcom.Close();
+        SqlConnection connection = new SqlConnection();
+        connection.ConnectionString = conn;
+        connection.Open();
+        connection.Close();
     }
 
     public void access_genxin(string sql_str,string access_conn)
     {
-        using (OleDbConnection ss = new OleDbConnection())
+        using (OleDbConnection conn = new OleDbConnection())
         {
-            ss.ConnectionString = "provider=microsoft.jet.oledb.4.0;data source=" + System.Web.HttpContext.Current.Request.PhysicalApplicationPath + access_conn;
+            conn.ConnectionString = "provider=microsoft.jet.oledb.4.0;data source=" + System.Web.HttpContext.Current.Request.PhysicalApplicationPath + access_conn;
 
-            ss.Open();
-            OleDbCommand comm2 = new OleDbCommand(sql_str, ss);
+            conn.Open();
+            OleDbCommand comm = new OleDbCommand(sql_str, conn);
 
-            comm2.ExecuteNonQuery();
+            comm.ExecuteNonQuery();
 
-            ss.Close();
+            conn.Close();
         }
     }
 
     public void access_set_conn(string access_conn)
     {
-        OleDbDataAdapter objOleDataApt = new OleDbDataAdapter();
-        DataSet myDs1 = new DataSet();
-
         OleDbConnection conn = new OleDbConnection();
 
         string connstr = "provider=microsoft.jet.oledb.4.0;data source=" + System.Web.HttpContext.Current.Request.PhysicalApplicationPath + access_conn;
@@ -140,7 +137,7 @@ public partial class install_setup2 : System.Web.UI.Page
                 try
                 {
                     //执行每个拆分开的语句
-                    genxin(sqlnextsql_str[x].ToString(), sql_conn);
+                    genxin(sqlnextsql_str[x], sql_conn);
                 }
                 catch
                 {
@@ -192,13 +189,13 @@ public partial class install_setup2 : System.Web.UI.Page
             }
             //读取txt
             string access_read_txt = File.ReadAllText(file_path, Encoding.UTF8).Replace("$Prefix$", my_b.c_string(TextBox8.Text));
-            string[] acessnextsql_str = Regex.Split(access_read_txt, "sqlnextsql");
-            for (int x = 0; x < acessnextsql_str.Length; x++)
+            string[] accessnextsql_str = Regex.Split(access_read_txt, "sqlnextsql");
+            for (int x = 0; x < accessnextsql_str.Length; x++)
             {
                 try
                 {
                     //执行每个拆分开的语句
-                    access_genxin(acessnextsql_str[x].ToString(), access_conn);
+                    access_genxin(accessnextsql_str[x], access_conn);
                 }
                 catch
                 {
