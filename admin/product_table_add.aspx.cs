@@ -29,10 +29,10 @@ public class admin_product_table_add : System.Web.UI.Page
     List<object> sql_canshu = new List<object>();
     my_html my_h = new my_html();
     string pic_m = "";
-    private int jj = 0, i;
+    private int item_index = 0, i;
     //循环得到参数
 
-    public void Parameter_class(string classid, int t2)
+    public void Parameter_class(string classid, int level)
     {
         DataTable zd_dt;
         zd_dt = my_c.GetTable("select id,u1 from " + ConfigurationSettings.AppSettings["Prefix"].ToString() + "Parameter where classid=" + classid + "  order by u3 asc,id asc");
@@ -41,7 +41,7 @@ public class admin_product_table_add : System.Web.UI.Page
             for (int k = 0; k < zd_dt.Rows.Count; k++)
             {
                 string t = "";
-                for (int t1 = 0; t1 < t2; t1++)
+                for (int t1 = 0; t1 < level; t1++)
                 {
                     t = t + "—";
                 }
@@ -53,50 +53,45 @@ public class admin_product_table_add : System.Web.UI.Page
                 {
                     parameter_list = parameter_list + "|{k:" + zd_dt.Rows[k]["id"].ToString() + ",v:'" + t + zd_dt.Rows[k]["u1"].ToString() + "'}";
                 }
-                jj++;
-                int t22;
-                t22 = t2 + 1;
-                Parameter_class(zd_dt.Rows[k]["id"].ToString(), t22);
+                item_index++;
+                Parameter_class(zd_dt.Rows[k]["id"].ToString(), level + 1);
             }
         }
     }
     //-----
     //递归下拉框
-    public void ListBox_set(string t1, int t2, ListBox listb)
+    public void ListBox_set(string classid, int level, ListBox listb)
     {
         DataTable zd_dt;
-        zd_dt = my_c.GetTable("select id,u1 from " + ConfigurationSettings.AppSettings["Prefix"].ToString() + "Parameter where classid=" + t1 + " ");
+        zd_dt = my_c.GetTable("select id,u1 from " + ConfigurationSettings.AppSettings["Prefix"].ToString() + "Parameter where classid=" + classid + " ");
         if (zd_dt.Rows.Count > 0)
         {
             for (int k = 0; k < zd_dt.Rows.Count; k++)
             {
                 string t = "";
-                for (int t3 = 0; t3 < t2; t3++)
+                for (int t3 = 0; t3 < level; t3++)
                 {
                     t = t + "— ";
                 }
-                listb.Items.Insert(jj, t + zd_dt.Rows[k]["u1"].ToString());
-                listb.Items[jj].Value = zd_dt.Rows[k]["id"].ToString();
-                jj++;
-                int t22;
-                t22 = t2 + 1;
-                ListBox_set(zd_dt.Rows[k]["id"].ToString(), t22, listb);
+                listb.Items.Insert(item_index, t + zd_dt.Rows[k]["u1"].ToString());
+                listb.Items[item_index].Value = zd_dt.Rows[k]["id"].ToString();
+                item_index++;
+                ListBox_set(zd_dt.Rows[k]["id"].ToString(), level + 1, listb);
             }
         }
     }
     //-----
     //生成静态页面
-    public void set_html(string g1, string g2, string g3, string g4, string filepath)
+    public void set_html(string id, string path, string classid, string table, string filepath)
     {
         if (my_b.set_mode() == "静态网站")
         {
             try
             {
-                DataTable dt = my_c.GetTable("select * from " + ConfigurationSettings.AppSettings["Prefix"].ToString() + "sort where id in (" + g3 + ")");
-                string filename = g2;
+                DataTable dt = my_c.GetTable("select * from " + ConfigurationSettings.AppSettings["Prefix"].ToString() + "sort where id in (" + classid + ")");
                 if (my_b.c_string(dt.Rows[0]["u6"].ToString()) != "")
                 {
-                    System.IO.Directory.CreateDirectory(HttpContext.Current.Request.PhysicalApplicationPath + g2);
+                    System.IO.Directory.CreateDirectory(HttpContext.Current.Request.PhysicalApplicationPath + path);
                     try
                     {
                         System.IO.Directory.CreateDirectory(HttpContext.Current.Request.PhysicalApplicationPath + filepath);
@@ -104,7 +99,7 @@ public class admin_product_table_add : System.Web.UI.Page
                     catch
                     { }
                 }
-                my_h.set_content(System.IO.File.ReadAllText(HttpContext.Current.Request.PhysicalApplicationPath + "/template/" + System.Configuration.ConfigurationSettings.AppSettings["template"].ToString() + "/" + dt.Rows[0]["u6"].ToString(), System.Text.Encoding.UTF8), g4, g1, filename);
+                my_h.set_content(System.IO.File.ReadAllText(HttpContext.Current.Request.PhysicalApplicationPath + "/template/" + System.Configuration.ConfigurationSettings.AppSettings["template"].ToString() + "/" + dt.Rows[0]["u6"].ToString(), System.Text.Encoding.UTF8), table, id, path);
             }
             catch
             { }
@@ -224,9 +219,8 @@ public class admin_product_table_add : System.Web.UI.Page
         {
             DropDownList classid = new DropDownList();
             classid.ID = id;
-            DataTable dt = new DataTable();
             string sql = "select * from sl_sort where Model_id=" + query_id("Model_id");
-            dt = my_c.GetTable(sql);
+            DataTable dt = my_c.GetTable(sql);
             //数据导入
             for (int i = 0; i < dt.Rows.Count; i++)
             {
@@ -296,7 +290,7 @@ public class admin_product_table_add : System.Web.UI.Page
                 re_listbox.ID = id;
                 re_listbox.Height = 200;
                 re_listbox.SelectionMode = ListSelectionMode.Multiple;
-                jj = 0;
+                item_index = 0;
                 ListBox_set("209", 0, re_listbox);
 
                 c.Controls.Add(re_listbox);
@@ -334,9 +328,7 @@ public class admin_product_table_add : System.Web.UI.Page
             ///////////////////////////
             if (type == "时间框")
             {
-                DateTime dit;
-                dit = DateTime.Now;
-                txt_value = dit.ToString();
+                txt_value = DateTime.Now.ToString();
                 TextBox TextBox1 = new TextBox();
                 TextBox1.ID = id;
                 TextBox1.Width = 400;
@@ -562,8 +554,7 @@ public class admin_product_table_add : System.Web.UI.Page
                 //普通下拉框
                 else
                 {
-                    string[] field_value = new string[1000];
-                    field_value = Regex.Split(txt_value, "\r\n");
+                    string[] field_value = Regex.Split(txt_value, "\r\n");
                     if (txt_value.IndexOf("\r\n") == -1)
                     {
                         field_value = txt_value.Split('|');
@@ -619,8 +610,7 @@ public class admin_product_table_add : System.Web.UI.Page
             {
                 RadioButtonList field_type = new RadioButtonList();
                 field_type.ID = id;
-                string[] field_value = new string[1000];
-                field_value = Regex.Split(txt_value, "\r\n");
+                string[] field_value = Regex.Split(txt_value, "\r\n");
                 if (txt_value.IndexOf("\r\n") == -1)
                 {
                     field_value = txt_value.Split('|');
@@ -670,8 +660,7 @@ public class admin_product_table_add : System.Web.UI.Page
                 //普通数组
                 else
                 {
-                    string[] field_value = new string[1000];
-                    field_value = Regex.Split(txt_value, "\r\n");
+                    string[] field_value = Regex.Split(txt_value, "\r\n");
                     if (txt_value.IndexOf("\r\n") == -1)
                     {
                         field_value = txt_value.Split('|');
@@ -706,9 +695,8 @@ public class admin_product_table_add : System.Web.UI.Page
         {
             DropDownList classid = new DropDownList();
             classid.ID = id;
-            DataTable dt = new DataTable();
             string sql = "select * from sl_sort where Model_id=" + query_id("Model_id");
-            dt = my_c.GetTable(sql);
+            DataTable dt = my_c.GetTable(sql);
             //数据导入
             for (int i = 0; i < dt.Rows.Count; i++)
             {
@@ -791,11 +779,10 @@ public class admin_product_table_add : System.Web.UI.Page
                 re_listbox.ID = id;
                 re_listbox.Height = 200;
                 re_listbox.SelectionMode = ListSelectionMode.Multiple;
-                jj = 0;
+                item_index = 0;
                 ListBox_set("209", 0, re_listbox);
 
-                string[] field_value = new string[1000];
-                field_value = user_value.Split(',');
+                string[] field_value = user_value.Split(',');
                 for (i = 0; i < field_value.Length; i++)
                 {
                     for (int p = 0; p < re_listbox.Items.Count; p++)
@@ -1120,8 +1107,7 @@ public class admin_product_table_add : System.Web.UI.Page
                 //普通下拉框
                 else
                 {
-                    string[] field_value = new string[1000];
-                    field_value = Regex.Split(txt_value, "\r\n");
+                    string[] field_value = Regex.Split(txt_value, "\r\n");
                     if (txt_value.IndexOf("\r\n") == -1)
                     {
                         field_value = txt_value.Split('|');
@@ -1186,8 +1172,7 @@ public class admin_product_table_add : System.Web.UI.Page
             {
                 RadioButtonList field_type = new RadioButtonList();
                 field_type.ID = id;
-                string[] field_value = new string[1000];
-                field_value = Regex.Split(txt_value, "\r\n");
+                string[] field_value = Regex.Split(txt_value, "\r\n");
                 if (txt_value.IndexOf("\r\n") == -1)
                 {
                     field_value = txt_value.Split('|');
@@ -1245,8 +1230,7 @@ public class admin_product_table_add : System.Web.UI.Page
                 //普通数组
                 else
                 {
-                    string[] field_value = new string[1000];
-                    field_value = Regex.Split(txt_value, "\r\n");
+                    string[] field_value = Regex.Split(txt_value, "\r\n");
                     if (txt_value.IndexOf("\r\n") == -1)
                     {
                         field_value = txt_value.Split('|');
@@ -1285,8 +1269,7 @@ public class admin_product_table_add : System.Web.UI.Page
         {
             if (((type == "文本框") || (type == "文本域")) || (type == "子编辑器") || (type == "时间框") || (type == "组图"))
             {
-                TextBox temp_edit = new TextBox();
-                temp_edit = (TextBox)form1.FindControl(id);
+                TextBox temp_edit = (TextBox)form1.FindControl(id);
                 try
                 {
                     type = Request.QueryString["type"].ToString();
@@ -1305,14 +1288,12 @@ public class admin_product_table_add : System.Web.UI.Page
                     catch { }
                     if (type == "edit")
                     {
-                        TextBox temp_edit = new TextBox();
-                        temp_edit = (TextBox)form1.FindControl(id);
+                        TextBox temp_edit = (TextBox)form1.FindControl(id);
                         return "'" + my_b.c_string(temp_edit.Text.ToString()) + "'";
                     }
                     else
                     {
-                        TextBox temp_edit2 = new TextBox();
-                        temp_edit2 = (TextBox)form1.FindControl(id);
+                        TextBox temp_edit2 = (TextBox)form1.FindControl(id);
                         if (my_c.GetTable("select id from sl_bianhao where bianhao='" + my_b.c_string(temp_edit2.Text.ToString()) + "'").Rows.Count > 0)
                         {
                             Response.Redirect("err.aspx?err=会员卡号或编号重复，请确认后重新输入！&errurl=" + my_b.tihuan("auto_table_add.aspx?Model_id=" + Request.QueryString["Model_id"].ToString(), "&", "fzw123") + "");
@@ -1327,15 +1308,13 @@ public class admin_product_table_add : System.Web.UI.Page
                 {
                     if (type == "分类")
                     {
-                        DropDownList class_edit = new DropDownList();
-                        class_edit = (DropDownList)c.FindControl(id);
+                        DropDownList class_edit = (DropDownList)c.FindControl(id);
                         return my_b.c_string(class_edit.SelectedValue);
                     }
                     {
                         if (type == "标签")
                         {
-                            TextBox temp_edit = new TextBox();
-                            temp_edit = (TextBox)form1.FindControl(id);
+                            TextBox temp_edit = (TextBox)form1.FindControl(id);
                             try
                             {
                                 type = Request.QueryString["type"].ToString();
@@ -1351,8 +1330,7 @@ public class admin_product_table_add : System.Web.UI.Page
                                 if (field_dt.Rows.Count > 0)
                                 {
                                     u_name = field_dt.Rows[0]["u1"].ToString();
-                                    TextBox temp_edit1 = new TextBox();
-                                    temp_edit1 = (TextBox)form1.FindControl(u_name);
+                                    TextBox temp_edit1 = (TextBox)form1.FindControl(u_name);
                                     nr = my_b.c_string(temp_edit1.Text.ToString());
                                 }
                                 gjz = my_b.get_Keywords(nr);
@@ -1362,8 +1340,7 @@ public class admin_product_table_add : System.Web.UI.Page
                         {
                             if (type == "密码框")
                             {
-                                TextBox temp_edit = new TextBox();
-                                temp_edit = (TextBox)form1.FindControl(id);
+                                TextBox temp_edit = (TextBox)form1.FindControl(id);
                                 try
                                 {
                                     type = Request.QueryString["type"].ToString();
@@ -1371,10 +1348,10 @@ public class admin_product_table_add : System.Web.UI.Page
                                 catch { }
                                 if (type == "edit")
                                 {
-                                    DataTable u_name = my_c.GetTable("select * from " + my_b.get_value("u1", ConfigurationSettings.AppSettings["Prefix"].ToString() + "Model", "where id=" + query_id("Model_id")) + " where id=" + query_id("id") + "");
+                                    DataTable record = my_c.GetTable("select * from " + my_b.get_value("u1", ConfigurationSettings.AppSettings["Prefix"].ToString() + "Model", "where id=" + query_id("Model_id")) + " where id=" + query_id("id") + "");
                                     if (my_b.c_string(temp_edit.Text.ToString()) == "")
                                     {
-                                        return "'" + u_name.Rows[0][id].ToString() + "'";
+                                        return "'" + record.Rows[0][id].ToString() + "'";
                                     }
 
                                 }
@@ -1383,17 +1360,14 @@ public class admin_product_table_add : System.Web.UI.Page
                             {
                                 if (type == "标题")
                                 {
-                                    TextBox temp_edit = new TextBox();
-                                    temp_edit = (TextBox)form1.FindControl(id);
+                                    TextBox temp_edit = (TextBox)form1.FindControl(id);
                                     string ys = "";
                                     string jc = "";
                                     String bt = "";
                                     bt = my_b.c_string(temp_edit.Text);
-                                    TextBox temp_edit1 = new TextBox();
-                                    temp_edit1 = (TextBox)form1.FindControl("fzw_yanse");
+                                    TextBox temp_edit1 = (TextBox)form1.FindControl("fzw_yanse");
                                     ys = my_b.c_string(temp_edit1.Text.ToString());
-                                    CheckBox temp_edit2 = new CheckBox();
-                                    temp_edit2 = (CheckBox)form1.FindControl("fzw_jiacu");
+                                    CheckBox temp_edit2 = (CheckBox)form1.FindControl("fzw_jiacu");
                                     if (temp_edit2.Checked)
                                     {
                                         jc = "yes";
@@ -1412,8 +1386,7 @@ public class admin_product_table_add : System.Web.UI.Page
                                 {
                                     if (type == "列表框")
                                     {
-                                        ListBox used_list = new ListBox();
-                                        used_list = (ListBox)form1.FindControl(id);
+                                        ListBox used_list = (ListBox)form1.FindControl(id);
                                         string t_id = "";
                                         for (i = 0; i < used_list.Items.Count; i++)
                                         {
@@ -1435,8 +1408,7 @@ public class admin_product_table_add : System.Web.UI.Page
                                     {
                                         if (type == "缩略图")
                                         {
-                                            TextBox fzw_pic = new TextBox();
-                                            fzw_pic = (TextBox)form1.FindControl(id);
+                                            TextBox fzw_pic = (TextBox)form1.FindControl(id);
                                             if (fzw_pic.Text != "")
                                             {
                                                 return "'" + my_b.c_string(fzw_pic.Text) + "'";
@@ -1454,12 +1426,10 @@ public class admin_product_table_add : System.Web.UI.Page
                                             if (field_dt.Rows.Count > 0)
                                             {
                                                 u_name = field_dt.Rows[0]["u1"].ToString();
-                                                TextBox temp_edit1 = new TextBox();
-                                                temp_edit1 = (TextBox)form1.FindControl(u_name);
+                                                TextBox temp_edit1 = (TextBox)form1.FindControl(u_name);
                                                 article_content = my_b.c_string(temp_edit1.Text.ToString());
                                             }
-                                            CheckBox temp_edit2 = new CheckBox();
-                                            temp_edit2 = (CheckBox)form1.FindControl("tu3");//设置第一张为缩略图
+                                            CheckBox temp_edit2 = (CheckBox)form1.FindControl("tu3");//设置第一张为缩略图
                                             try
                                             {
                                                 if (temp_edit2.Checked)
@@ -1510,12 +1480,9 @@ public class admin_product_table_add : System.Web.UI.Page
                                                 DataTable sort_dt = my_c.GetTable("select * from " + ConfigurationSettings.AppSettings["Prefix"].ToString() + "sort where id=" + query_id("classid") + "");
                                                 String size = sort_dt.Rows[0]["u10"].ToString();
 
-                                                TextBox temp_edit = new TextBox();
-                                                temp_edit = (TextBox)form1.FindControl(id);
+                                                TextBox temp_edit = (TextBox)form1.FindControl(id);
                                                 string new_content = my_b.c_string(temp_edit.Text.ToString());
-                                                CheckBox temp_edit2 = new CheckBox();
-
-                                                temp_edit2 = (CheckBox)form1.FindControl("tu1");
+                                                CheckBox temp_edit2 = (CheckBox)form1.FindControl("tu1");
                                                 if (temp_edit2.Checked)
                                                 {
                                                     new_content = my_b.Download_pic(new_content);
@@ -1529,10 +1496,9 @@ public class admin_product_table_add : System.Web.UI.Page
                                             }
                                             else
                                             {
-                                                if (((type == "数字") || (type == "货币")))
+                                                if (type == "数字" || type == "货币")
                                                 {
-                                                    TextBox temp_edit = new TextBox();
-                                                    temp_edit = (TextBox)c.FindControl(id);
+                                                    TextBox temp_edit = (TextBox)c.FindControl(id);
                                                     if (my_b.c_string(temp_edit.Text.ToString()) == "")
                                                     {
                                                         return "0";
@@ -1544,8 +1510,7 @@ public class admin_product_table_add : System.Web.UI.Page
                                                 {
                                                     if (type == "多选按钮组")
                                                     {
-                                                        CheckBoxList temp_edit = new CheckBoxList();
-                                                        temp_edit = (CheckBoxList)c.FindControl(id);
+                                                        CheckBoxList temp_edit = (CheckBoxList)c.FindControl(id);
                                                         string str = "";
                                                         for (int j = 0; j < temp_edit.Items.Count; j++)
                                                         {
@@ -1570,8 +1535,7 @@ public class admin_product_table_add : System.Web.UI.Page
                                                         {
                                                             try
                                                             {
-                                                                RadioButtonList temp_edit = new RadioButtonList();
-                                                                temp_edit = (RadioButtonList)c.FindControl(id);
+                                                                RadioButtonList temp_edit = (RadioButtonList)c.FindControl(id);
                                                                 input_value = "'" + my_b.c_string(temp_edit.SelectedItem.Value) + "'";
                                                             }
                                                             catch
@@ -1583,13 +1547,11 @@ public class admin_product_table_add : System.Web.UI.Page
                                                         {
                                                             if (type == "下拉框")
                                                             {
-                                                                DropDownList temp_edit1 = new DropDownList();
-                                                                temp_edit1 = (DropDownList)c.FindControl(id);
+                                                                DropDownList temp_edit1 = (DropDownList)c.FindControl(id);
                                                                 return "'" + my_b.c_string(temp_edit1.SelectedItem.Value) + "'";
                                                             }
                                                             {
-                                                                TextBox temp_edit = new TextBox();
-                                                                temp_edit = (TextBox)form1.FindControl(id);
+                                                                TextBox temp_edit = (TextBox)form1.FindControl(id);
                                                                 try
                                                                 {
                                                                     type = Request.QueryString["type"].ToString();
@@ -1783,8 +1745,7 @@ public class admin_product_table_add : System.Web.UI.Page
             }
         }
         //提取缩略图
-        Button temp_button = new Button();
-        temp_button = (Button)form1.FindControl("tqtp");
+        Button temp_button = (Button)form1.FindControl("tqtp");
         try
         {
             temp_button.Command += new CommandEventHandler(On_Button);
@@ -1802,14 +1763,12 @@ public class admin_product_table_add : System.Web.UI.Page
     protected void On_lable(object sender, CommandEventArgs e)
     {
         Model_dt = my_c.GetTable("select * from " + ConfigurationSettings.AppSettings["Prefix"].ToString() + "Field where Model_id=" + query_id("Model_id") + " order by u9,id");
-        DataTable used_sql = my_c.GetTable("select * from " + my_b.get_value("u1", ConfigurationSettings.AppSettings["Prefix"].ToString() + "Model", "where id=" + query_id("Model_id")) + " ");
         string article_content = "";
         for (int i = 0; i < Model_dt.Rows.Count; i++)
         {
             if (Model_dt.Rows[i]["u6"].ToString() == "编辑器")
             {
-                TextBox temp_edit1 = new TextBox();
-                temp_edit1 = (TextBox)form1.FindControl(Model_dt.Rows[i]["u1"].ToString());
+                TextBox temp_edit1 = (TextBox)form1.FindControl(Model_dt.Rows[i]["u1"].ToString());
                 article_content = my_b.c_string(temp_edit1.Text.ToString());
             }
         }
@@ -1820,8 +1779,7 @@ public class admin_product_table_add : System.Web.UI.Page
             {
                 if (Model_dt.Rows[i]["u6"].ToString() == "标签")
                 {
-                    TextBox temp_edit1 = new TextBox();
-                    temp_edit1 = (TextBox)form1.FindControl(Model_dt.Rows[i]["u1"].ToString());
+                    TextBox temp_edit1 = (TextBox)form1.FindControl(Model_dt.Rows[i]["u1"].ToString());
                     temp_edit1.Text = my_b.get_Keywords(article_content);
                 }
             }
@@ -1830,14 +1788,12 @@ public class admin_product_table_add : System.Web.UI.Page
     protected void On_Button(object sender, CommandEventArgs e)
     {
         Model_dt = my_c.GetTable("select * from " + ConfigurationSettings.AppSettings["Prefix"].ToString() + "Field where Model_id=" + query_id("Model_id") + " order by u9,id");
-        DataTable used_sql = my_c.GetTable("select * from " + my_b.get_value("u1", ConfigurationSettings.AppSettings["Prefix"].ToString() + "Model", "where id=" + query_id("Model_id")) + " ");
         string article_content = "";
         for (int i = 0; i < Model_dt.Rows.Count; i++)
         {
             if (Model_dt.Rows[i]["u6"].ToString() == "编辑器")
             {
-                TextBox temp_edit1 = new TextBox();
-                temp_edit1 = (TextBox)form1.FindControl(Model_dt.Rows[i]["u1"].ToString());
+                TextBox temp_edit1 = (TextBox)form1.FindControl(Model_dt.Rows[i]["u1"].ToString());
                 article_content = my_b.c_string(temp_edit1.Text.ToString());
             }
         }
@@ -1848,8 +1804,7 @@ public class admin_product_table_add : System.Web.UI.Page
             {
                 if (Model_dt.Rows[i]["u6"].ToString() == "缩略图")
                 {
-                    TextBox temp_edit1 = new TextBox();
-                    temp_edit1 = (TextBox)form1.FindControl(Model_dt.Rows[i]["u1"].ToString());
+                    TextBox temp_edit1 = (TextBox)form1.FindControl(Model_dt.Rows[i]["u1"].ToString());
                     temp_edit1.Text = my_b.get_images(article_content, 1);
                 }
             }
@@ -1900,10 +1855,8 @@ public class admin_product_table_add : System.Web.UI.Page
             if (form1.FindControl("classid") != null)
             {
 
-                DropDownList tttt = new DropDownList();
-
-                tttt = (DropDownList)form1.FindControl("classid");
-                string cd = tttt.SelectedValue;
+                DropDownList classid_list = (DropDownList)form1.FindControl("classid");
+                string cd = classid_list.SelectedValue;
                 sql = sql + "(";
                 for (int o = 0; o < Model_dt.Rows.Count; o++)
                 {
@@ -1932,8 +1885,6 @@ public class admin_product_table_add : System.Web.UI.Page
                     }
                 }
                 DateTime add_time = DateTime.Now;
-                Random rd1 = new Random();
-                int ida1 = rd1.Next(9000);
                 file_path = my_b.get_value("u7", ConfigurationSettings.AppSettings["Prefix"].ToString() + "sort", "where id=" + query_id("classid") + "") + add_time.Year.ToString() + "" + add_time.Month.ToString() + "" + add_time.Day.ToString() + "/";
                 sql = sql + ",'" + file_path + "')";
                 my_c.genxin(sql, sql_canshu.ToArray());
@@ -1969,8 +1920,6 @@ public class admin_product_table_add : System.Web.UI.Page
                     }
                 }
                 DateTime add_time = DateTime.Now;
-                Random rd1 = new Random();
-                int ida1 = rd1.Next(9000);
                 file_path = my_b.get_value("u7", ConfigurationSettings.AppSettings["Prefix"].ToString() + "sort", "where id=" + query_id("classid") + "") + add_time.Year.ToString() + "" + add_time.Month.ToString() + "" + add_time.Day.ToString() + "/";
                 sql = sql + ",'" + file_path + "'," + query_id("classid") + ")";
                 my_c.genxin(sql, sql_canshu.ToArray());
