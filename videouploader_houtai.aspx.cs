@@ -7,6 +7,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Drawing.Printing;
 using LitJson;
+using System.Web.Profile;
 using Qiniu.Util;
 
 public partial class videouploader_houtai :System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState

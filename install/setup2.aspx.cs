@@ -137,7 +137,7 @@ public partial class install_setup2 : System.Web.UI.Page
                 try
                 {
                     //执行每个拆分开的语句
-                    genxin(sqlnextsql_str[x], sql_conn);
+                    genxin(sqlnextsql_str[x].ToString(), sql_conn);
                 }
                 catch
                 {
@@ -195,7 +195,7 @@ public partial class install_setup2 : System.Web.UI.Page
                 try
                 {
                     //执行每个拆分开的语句
-                    access_genxin(accessnextsql_str[x], access_conn);
+                    access_genxin(accessnextsql_str[x].ToString(), access_conn);
                 }
                 catch
                 {
