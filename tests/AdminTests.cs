@@ -3,7 +3,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Admin content editor and certification review (issue 6).
+// Admin content editor and certification review.
 [Collection("site")]
 public class AdminTests
 {

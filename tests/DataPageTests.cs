@@ -1,6 +1,6 @@
 using Xunit;
 
-// Learner and teacher data pages (issue 4): charts, paid-content checks, scoring.
+// Learner and teacher data pages: charts, paid-content checks, scoring.
 [Collection("site")]
 public class DataPageTests
 {

@@ -1,6 +1,6 @@
 using Xunit;
 
-// Payment notification, redeem cards and coupons (issue 5).
+// Payment notification, redeem cards and coupons.
 [Collection("site")]
 public class PaymentTests
 {

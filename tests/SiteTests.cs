@@ -1,7 +1,7 @@
 using System.Data.SqlClient;
 using Xunit;
 
-// Build, host and installer (issues 2 and 3).
+// Build, host and installer.
 [Collection("site")]
 public class SiteTests
 {

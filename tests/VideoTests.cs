@@ -3,7 +3,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Video storage, transcoding, frames, upload token and captcha (issue 7).
+// Video storage, transcoding, frames, upload token and captcha.
 [Collection("site")]
 public class VideoTests
 {
