@@ -26,7 +26,7 @@ public partial class chuligeshi : System.Web.UI.Page
         string accessKey = "YOUR_ACCESS_KEY";
         string secretKey = "YOUR_SECRET_KEY";
         string bucket = "video";
-        string saveKey = localFile;
+        string saveKey = localFile.Substring(localFile.LastIndexOf("/") + 1);
 
 
         localFile = Server.MapPath(localFile);

@@ -28,25 +28,27 @@ public class VideoTests
     }
 
     [Fact]
-    public void LocalSectionVideosMoveToStorage()
+    public void LocalSectionVideosMoveToStorageAndAreProcessed()
     {
         site.Exec("insert into sl_kecheng (biaoti,kechengjie) values('存储课','cc1')");
-        site.Ffmpeg("testsrc=size=64x48:rate=5 -t 1", "/upfile/cc/ok.mp4");
+        site.Ffmpeg("testsrc=size=64x48:rate=5 -t 1", "/upfile/cc/Lesson1.flv");
         site.Ffmpeg("testsrc=size=64x48:rate=5 -t 1", "/upfile/ccfail/fail.mp4");
         site.Ffmpeg("testsrc=size=64x48:rate=5 -t 1", "/upfile/cc/orphan.mp4");
-        string ok = Section("cc1", "/upfile/cc/ok.mp4"), fail = Section("cc1", "/upfile/ccfail/fail.mp4"), orphan = Section("gone1", "/upfile/cc/orphan.mp4");
+        string ok = Section("cc1", "/upfile/cc/Lesson1.flv"), fail = Section("cc1", "/upfile/ccfail/fail.mp4"), orphan = Section("gone1", "/upfile/cc/orphan.mp4");
         site.Exec("insert into sl_zhang (laiyuanbianhao) values('gone1')");
-        Directory.CreateDirectory(Bucket("upfile"));
-        File.WriteAllText(Bucket("upfile/ccfail"), "a file where the upload needs a folder");
+        // Mono copies a file onto a folder into that folder, so the upload fails only where a folder stands in both places.
+        Directory.CreateDirectory(Bucket("fail.mp4/fail.mp4"));
         string body = site.Get("/chuligeshi.aspx").Body;
         Assert.Contains("ID:" + ok + "成功<br>", body);
         Assert.Contains("ID:" + fail + "失败<br>", body);
         Assert.EndsWith("所有完成", body);
-        Assert.Equal("http://media.example//upfile/cc/ok.mp4", site.Scalar("select shipindizhi from sl_jie where id=@p0", ok));
-        Assert.True(File.Exists(Bucket("upfile/cc/ok.mp4")));
-        Assert.False(File.Exists(Path.Combine(site.Dir, "upfile/cc/ok.mp4")));
+        Assert.Equal("http://media.example/Lesson1.flv", site.Scalar("select shipindizhi from sl_jie where id=@p0", ok));
+        Assert.True(File.Exists(Bucket("Lesson1.flv")));
+        Assert.False(File.Exists(Path.Combine(site.Dir, "upfile/cc/Lesson1.flv")));
         Assert.Equal("/upfile/ccfail/fail.mp4", site.Scalar("select shipindizhi from sl_jie where id=@p0", fail));
         Assert.Equal("", site.Scalar("select id from sl_jie where id=@p0", orphan) + site.Scalar("select id from sl_zhang where laiyuanbianhao='gone1'"));
+        Assert.Equal("所有完成", site.Get("/qiniushangchuan.aspx").Body);
+        Assert.Equal("http://media.example/Lesson1.mp4,Lesson1.jpg,是", site.Scalar("select shipindizhi,suoluetu,chuli from sl_jie where id=@p0", ok));
     }
 
     [Fact]
